@@ -1,0 +1,16 @@
+namespace DatabaseLib
+{
+  public class SQLONField : SQLField
+  {
+    public SQLONField(string fieldName, string fieldValue)
+      : base(fieldName)
+    {
+      m_fieldValue = Utils.GetSQLCleanString(fieldValue);
+    }
+
+    public override System.String GetSQLString()
+    {
+      return m_fieldName + "=" + (string)m_fieldValue;
+    }
+  }
+}

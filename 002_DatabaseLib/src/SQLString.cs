@@ -1,0 +1,9 @@
+using System;
+
+namespace DatabaseLib
+{
+  public abstract class SQLString
+  {
+    public abstract String GetSQLString();
+  }
+}

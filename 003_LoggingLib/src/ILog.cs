@@ -1,0 +1,7 @@
+namespace LoggingLib
+{
+    public interface ILog
+    {
+        void LogEvents(params ILogEvent[] logEvent);
+    }
+}

@@ -1,0 +1,11 @@
+namespace LoggingLib
+{
+    public enum LogEventType
+    {
+        FatalError,
+        Error,
+        Warning,
+        Information,
+        Debug
+    }
+}

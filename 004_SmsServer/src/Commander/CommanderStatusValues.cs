@@ -1,0 +1,7 @@
+namespace SmsServer.Commander
+{
+   public enum CommanderStatusValues
+   {
+      Started,Stopped
+   }
+}

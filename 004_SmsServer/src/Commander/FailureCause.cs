@@ -1,0 +1,7 @@
+namespace SmsServer.Commander
+{
+   public enum FailureCause
+   {
+      Modem, Network, Unknown
+   }
+}

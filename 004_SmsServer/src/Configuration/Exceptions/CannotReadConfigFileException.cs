@@ -1,0 +1,10 @@
+using System;
+
+namespace SmsServer.Configuration.Exceptions
+{
+	[Serializable]
+	public class CannotReadConfigFileException : ConfigurationException
+	{
+		public CannotReadConfigFileException(string message, Exception inner) : base("Impossibile leggere la configurazione", inner) { }
+	}
+}
