@@ -104,10 +104,9 @@ namespace DatabaseLib
             long size = 0;
             while (sdr.Read())
             {
-                // ReadLong casts the boxed value directly, so this needs the driver to return
-                // these columns as Int64.
-                if (!sdr.IsDbNull("data_length")) size += sdr.ReadLong("data_length");
-                if (!sdr.IsDbNull("index_length")) size += sdr.ReadLong("index_length");
+                // The driver returns these BIGINT UNSIGNED columns as Decimal.
+                if (!sdr.IsDbNull("data_length")) size += (long)sdr.ReadULongFromDecimal("data_length");
+                if (!sdr.IsDbNull("index_length")) size += (long)sdr.ReadULongFromDecimal("index_length");
             }
             return size;
         }

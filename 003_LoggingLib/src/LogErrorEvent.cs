@@ -21,6 +21,11 @@ namespace LoggingLib
             m_message = message;
         }
 
+        public LogErrorEvent(string message, Exception exception)
+            : this(message, exception, DateTime.Now, LogEventType.Error)
+        {
+        }
+
         private string GetErrorsMessages(Exception ex)
         {
             if(ex.InnerException != null)

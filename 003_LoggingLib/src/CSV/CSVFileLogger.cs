@@ -10,7 +10,7 @@ namespace LoggingLib.CSV
         public CSVFileLogger(string directory) : base()
         {
             m_logFileName = "";
-            m_directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6) + "\\" + directory;
+            m_directory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) + "\\" + directory;
 
             TimeSpan ts;
 
