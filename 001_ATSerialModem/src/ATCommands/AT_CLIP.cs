@@ -24,6 +24,8 @@ namespace ATSerialModem.ATCommands
         {
             DISABLE = 0,
             ENABLE = 1,
+            disables_presentation = DISABLE,
+            enables_presentation = ENABLE,
         }
 
         private const string CLIP_COMMAND = "AT+CLIP={0}";
@@ -83,6 +85,7 @@ namespace ATSerialModem.ATCommands
         /// </summary>
         public AT_CLIP(CLIP_STRUCTURE modemResponce)
         {
+            m_Recv = true;
             CallerNumber = modemResponce.CallerNumber;
             OtherValue = modemResponce.OtherValue;
         }

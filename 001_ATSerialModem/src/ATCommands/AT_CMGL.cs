@@ -88,7 +88,7 @@ namespace ATSerialModem.ATCommands
             }
         }
 
-        public bool IsUnsolicited { get { return false; } }
+        public bool IsUnsolicited { get { return true; } }
 
     }//class AT_CMGL
 }// namespace ATSerialModem.ATCommands

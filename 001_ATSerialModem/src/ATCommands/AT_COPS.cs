@@ -77,8 +77,9 @@ namespace ATSerialModem.ATCommands
 
         public override RESPONSE_TYPE IsPossibleResponse(IInboundATCommand atCommand)
         {
-            // Any AT_COPS reply is accepted without checking it against this request's direction.
-            if(atCommand is AT_COPS) return RESPONSE_TYPE.OK;
+            // Any AT_COPS reply is accepted without checking it against this request's direction;
+            // the final result code that follows completes the request.
+            if(atCommand is AT_COPS) return RESPONSE_TYPE.IGNORE;
             return base.IsPossibleResponse(atCommand);
         }
 

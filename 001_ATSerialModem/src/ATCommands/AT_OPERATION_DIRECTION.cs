@@ -7,6 +7,7 @@ namespace ATSerialModem.ATCommands
     {
         READ,
         SET,
-        NONE
+        NONE,
+        READ_PLMN = READ
     }
 }

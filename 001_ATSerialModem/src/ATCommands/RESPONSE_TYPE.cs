@@ -7,6 +7,9 @@ namespace ATSerialModem.ATCommands
     {
         OK,
         ERROR,
-        IGNORE
+        IGNORE,
+        // The names NewModemSmsGateway uses.
+        COMPLETED = OK,
+        UNSOLICITED = IGNORE
     }
 }

@@ -866,6 +866,8 @@ namespace SmsServer.Communication
                         m_modem.Send(atCommand);
                         if (!m_areWaitingForResponse.WaitOne(atCommand.MessageTimeout))
                             throw new ResponseTimeoutException(atCommand);
+                        if (m_ReceivedResponse is ATSerialModem.ATCommands.AT_ERROR)
+                            throw new ATErrorReceivedException(atCommand, m_ReceivedResponse);
                     }
                     else
                     {
