@@ -9,7 +9,6 @@ using LoggingLib.Mysql;
 using DatabaseLib;
 
 using ATSerialModem;
-using ATSerialModem.Model;
 
 using SmsServer.Communication;
 using SmsServer.Commander;

@@ -1,5 +1,5 @@
 using System;
-using SmsServer.Communication.Exceptions;
+using SmsServer.Communication.CommunicationExceptions;
 using ATSerialModem;
 
 namespace SmsServer.Communication

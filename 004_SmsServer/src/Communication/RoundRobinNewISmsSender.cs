@@ -5,7 +5,6 @@ using SmsServer.Communication.CommunicationExceptions;
 using System.Collections;
 using SmsServer.Utility;
 using System.Threading;
-using SmsServer.DBIntegration;
 namespace SmsServer.Communication
 {
     /// <summary>

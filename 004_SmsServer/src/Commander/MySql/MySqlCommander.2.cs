@@ -6,7 +6,7 @@ using SmsServer.Communication;
 using DatabaseLib;
 using LoggingLib;
 using SmsServer.Commander;
-using DatabaseLib.DatabaseExceptions;
+using DatabaseLib.DBExceptions;
 using System.Threading;
 
 namespace SmsServer.Commander.MySql

@@ -181,7 +181,7 @@ namespace SmsServer.Commander.Web
 			if (i)
 			{
 				SendHttpResponse(response, HttpStatusCode.InternalServerError, "errore invio sms: timeout di risposta dal gateway.");
-				m_logger.LogEvents(new LogErrorEvent("Timeout di risposta dal gateway.", new TimeoutException("Timeout di risposta dal gateway."), DateTime.Now, LogEventType.System));
+				m_logger.LogEvents(new LogErrorEvent("Timeout di risposta dal gateway.", new TimeoutException("Timeout di risposta dal gateway."), DateTime.Now, LogEventType.Error));
 			}
 		}
 
@@ -243,10 +243,10 @@ namespace SmsServer.Commander.Web
 				if (sms.Error != null) err = sms.Error.ToString();
 				SendHttpResponse(response, HttpStatusCode.InternalServerError, "errore invio sms " + err);
 
-				m_logger.LogEvents(new LogErrorEvent("Errore nell'invio dell'sms.", sms.Error, DateTime.Now, LogEventType.System));
+				m_logger.LogEvents(new LogErrorEvent("Errore nell'invio dell'sms.", sms.Error, DateTime.Now, LogEventType.Error));
 
 				// Errore generatositra gli errori da segnalare dopo aver inviato la risposta http
-				if (ex != null) m_logger.LogEvents(new LogErrorEvent("Errore nell'invio dell'sms.", ex, DateTime.Now, LogEventType.System));
+				if (ex != null) m_logger.LogEvents(new LogErrorEvent("Errore nell'invio dell'sms.", ex, DateTime.Now, LogEventType.Error));
 			}
 		}
 
@@ -280,8 +280,6 @@ namespace SmsServer.Commander.Web
 			server = new WebServer(m_urlListen);
 			// Aggiunge l'event handler
 			server.IncomingRequest += new EventHandler<HttpRequestEventArgs>(server_IncomingRequest);
-
-			Timeout = int.MaxValue;
 
 			server.Start();
 		}

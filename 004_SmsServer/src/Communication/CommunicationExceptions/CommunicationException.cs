@@ -1,0 +1,20 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace SmsServer.Communication.CommunicationExceptions
+{
+    /// <summary>
+    /// Base delle eccezioni di comunicazione con i gateway.
+    /// </summary>
+    [Serializable]
+    public class CommunicationException : Exception
+    {
+        public CommunicationException() { }
+
+        public CommunicationException(string message) : base(message) { }
+
+        public CommunicationException(string message, Exception inner) : base(message, inner) { }
+
+        protected CommunicationException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+}
