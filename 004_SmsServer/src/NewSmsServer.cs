@@ -394,12 +394,12 @@ namespace SmsServer {
             }
 
             if (nuovoGateway is ISmsReceiver && m_receiverGateways.Contains((ISmsReceiver)nuovoGateway)) {
-                ISmsReceiver receiver = (ISmsReceiver)gateway;
+                ISmsReceiver receiver = (ISmsReceiver)nuovoGateway;
                 m_receiverGateways.Remove(receiver);
                 if (!gatewayInviiRestarted) {
                     gatewayReceiveRestarted = RestartGateway(ref gateway);
                 }
-                if (gatewayReceiveRestarted)
+                if (gatewayInviiRestarted || gatewayReceiveRestarted)
                     m_receiverGateways.Add((ISmsReceiver)gateway);
             }
             return gatewayInviiRestarted || gatewayReceiveRestarted;

@@ -18,7 +18,7 @@ namespace SmsServer {
                 logger.LogEvents(new LogFatalErrorEvent("Uso: SmsServer.exe <file di configurazione xml>"));
                 return 1;
             }
-            NewSmsServer server;
+            NewSmsServer server = null;
             try {
                 XmlConfigurationReader config = new XmlConfigurationReader(args[0]);
                 config.ReadConfiguration();
@@ -30,6 +30,14 @@ namespace SmsServer {
                 for (Exception e = ex; e != null; e = e.InnerException)
                     errore += ": " + e.Message;
                 logger.LogEvents(new LogFatalErrorEvent(errore));
+                // Ferma quanto già avviato (thread di invio, modem), che terrebbe vivo il processo.
+                if (server != null) {
+                    try {
+                        server.Stop();
+                    }
+                    catch (Exception) {
+                    }
+                }
                 return 1;
             }
             Console.WriteLine("SmsServer avviato. Premere invio per arrestarlo.");

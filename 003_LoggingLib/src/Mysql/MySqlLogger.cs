@@ -104,7 +104,7 @@ namespace LoggingLib.Mysql
             }
             catch (Exception exception)
             {
-                StreamWriter sw = new StreamWriter("c:\\logger.log", true);
+                StreamWriter sw = new StreamWriter("logger.log", true);
                 sw.WriteLine(DateTime.Now.ToString() + " : " + exception.Message);
                 sw.Close();
             }

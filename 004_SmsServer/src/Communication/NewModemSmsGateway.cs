@@ -526,15 +526,17 @@ namespace SmsServer.Communication
         {
             m_tmrCheckModem.Dispose();
             m_asrUnsolicitedCommands.Dispose();
-            m_modem.Dispose();
+            if (m_modem != null)
+                m_modem.Dispose();
         }
 
         /// <summary>
-        /// Returns this same instance, not a copy, so a clone shares the port and its state.
+        /// A member-wise copy: Start creates the modem, wait handle, runner and timer afresh, and
+        /// the event handlers are carried over.
         /// </summary>
         public object Clone()
         {
-            return this;
+            return MemberwiseClone();
         }
 
         #endregion

@@ -114,10 +114,11 @@ namespace SmsServer.Communication
                     try
                     {
                         // A modem is moved only if Start succeeds. AddGateway attaches its event
-                        // handlers again.
+                        // handlers again, and the combined status is then evaluated with it.
                         bl_sender.Start();
                         m_BlackList.Remove(bl_sender);
                         AddGateway(bl_sender);
+                        CheckModemStatus();
                         m_Logger.LogEvents(new LogInformationEvent("Il gateway " + bl_sender.ModemID + " è stato spostato nella whitelist"));
                     }
                     catch (Exception)
@@ -457,8 +458,8 @@ namespace SmsServer.Communication
 
         public void Add(ISmsSender item)
         {
-            // Adding is allowed when either this object or the item is stopped.
-            if (Status != StatusValues.Stopped && item.Status != StatusValues.Stopped)
+            // A started round robin takes only started gateways, as its blacklist pass does.
+            if (Status != StatusValues.Stopped && item.Status == StatusValues.Stopped)
                 throw new CommunicationException("Impossibile aggiungere gateway quando il round robin è avviato.");
             AddGateway(item);
             m_Logger.LogEvents(new LogDebugEvent("Aggiunto nuovo sms gateway:" + item.ToString()));
