@@ -40,6 +40,12 @@ namespace Tests
                 Thread.Sleep(100);
         }
 
+        // Sends a signal (STOP, CONT) to the stand-in's processes: a modem that hangs with its port open.
+        public void Signal(string name)
+        {
+            Process.Start("pkill", "-" + name + " -f " + Spool).WaitForExit();
+        }
+
         public void Dispose()
         {
             m_socat.Kill();

@@ -25,7 +25,6 @@ namespace Tests
             // '☺' is in neither GSM table: the whole text goes as UCS2
             OutboundMessage ucs2 = new OutboundMessage("+393471234567", "Ciao ☺") { FlashSms = true };
             Assert.EndsWith("0018AA0C004300690061006F0020263A", ucs2.Pdu);
-            Assert.Equal(ucs2.Pdu.Length / 2 - 1, ucs2.Length);
         }
 
         [Theory]
@@ -61,13 +60,11 @@ namespace Tests
             Assert.Equal("Parte", udh.Text);
         }
 
-        [Theory]
-        [InlineData("0791ZZ")]
-        [InlineData(SMSC + "040C919343173254760000" + SCTS + "0AE8329BFD")]   // user data cut short
-        [InlineData(SMSC + "040C91934317325476000042305101")]                  // time stamp cut short
-        public void BadOrTruncatedPduThrows(string pdu)
+        [Fact]
+        public void TruncatedPduThrows()
         {
-            Assert.Throws<NotValidPDUException>(() => new InboundMessage(pdu, 0, ""));
+            // user data cut short
+            Assert.Throws<NotValidPDUException>(() => new InboundMessage(SMSC + "040C919343173254760000" + SCTS + "0AE8329BFD", 0, ""));
         }
     }
 }

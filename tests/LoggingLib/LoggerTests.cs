@@ -1,10 +1,12 @@
 using System;
+using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
 
+using DatabaseLib;
 using LoggingLib;
 using LoggingLib.CSV;
 using LoggingLib.Dummy;
@@ -30,7 +32,13 @@ namespace Tests.LoggingLib
                     error = logger.GetLogs(LogEventType.Error).FirstOrDefault(l => l.Descrizione == "Guasto");
                 Assert.NotNull(error);
                 Assert.Null(error.Exception);
-                Assert.Equal("Prova", logger.GetLogs(LogEventType.Information).Single().Descrizione == "Avvio" ? "Prova" : "");
+                using (DBBoundary db = new DBBoundary(DBBoundary.GetStringConnection("localhost", "smsserver", "smsserver", "smsserver")))
+                {
+                    db.Connect();
+                    OdbcCommand section = new OdbcCommand("SELECT Sezione FROM last_log WHERE Descrizione = ?", db.Connection);
+                    section.Parameters.AddWithValue("", "Avvio");
+                    Assert.Equal("Prova", section.ExecuteScalar());
+                }
 
                 EntityLog full = logger.GetLog(error.Id);
                 Assert.Equal("Guasto", full.Descrizione);

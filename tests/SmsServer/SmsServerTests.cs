@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Concurrent;
+using System.Data;
+using System.Data.Odbc;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -14,11 +16,12 @@ namespace Tests.SmsServer
 {
     // NewSmsServer built as Main builds it from the shipped sample configuration (only its COM port and
     // HTTP ports moved), against MariaDB and the modem stand-in; the web receiver's calls land in Called.
+    // The helpers poll, since the server works on its own threads.
     public sealed class ServerFixture : IDisposable
     {
         public const string IMSI = "222015555000001", IMEI = "356938035643809", SIM = "+393330000001";
         public readonly DateTime Started = DateTime.Now.AddSeconds(-1);
-        internal readonly ModemStandIn StandIn = new ModemStandIn(43, IMSI, IMEI);
+        internal ModemStandIn StandIn;
         public readonly DBBoundary Db = new DBBoundary(DBBoundary.GetStringConnection("localhost", "smsserver", "smsserver", "smsserver"));
         public readonly BlockingCollection<string> Called = new BlockingCollection<string>();
         public readonly NewSmsServer Server;
@@ -35,8 +38,11 @@ namespace Tests.SmsServer
             return path;
         }
 
-        public ServerFixture()
+        public ServerFixture() : this(43) { }
+
+        internal ServerFixture(int com)
         {
+            StandIn = new ModemStandIn(com, IMSI, IMEI);
             Db.Connect();
             foreach (string table in new[] { "sms_uscita", "sms_entrata", "numeri_non_autorizzati" })
                 Db.ExecuteSQL("DELETE FROM " + table);
@@ -56,10 +62,54 @@ namespace Tests.SmsServer
                 catch (Exception) { }
             }) { IsBackground = true }.Start();
 
-            XmlConfigurationReader config = new XmlConfigurationReader(Config(43));
+            XmlConfigurationReader config = new XmlConfigurationReader(Config(com));
             config.ReadConfiguration();
             Server = new NewSmsServer(config);
             Server.Start();
+        }
+
+        public OdbcCommand Command(string sql, params object[] values)
+        {
+            OdbcCommand command = new OdbcCommand(sql, Db.Connection);
+            foreach (object value in values)
+                command.Parameters.AddWithValue("", value);
+            return command;
+        }
+
+        // Polls until the query gives the expected value.
+        public string Until(string sql, string expected, params object[] values)
+        {
+            string value = null;
+            for (int i = 0; i < 400 && value != expected; i++, Thread.Sleep(100))
+                using (OdbcCommand command = Command(sql, values))
+                    value = Convert.ToString(command.ExecuteScalar());
+            return value;
+        }
+
+        // Whether the server logged a line LIKE the pattern into last_log since the fixture started.
+        public bool Logged(string like)
+        {
+            return Until("SELECT COUNT(*) > 0 FROM last_log WHERE Descrizione LIKE ? AND Data >= ?", "1", like, Started) == "1";
+        }
+
+        public bool Sent(string number, string text)
+        {
+            string file = Path.Combine(StandIn.Spool, "sent");
+            return File.Exists(file) && File.ReadAllText(file).Contains(new OutboundMessage(number, text).Pdu);
+        }
+
+        public static int Get(string query, out string body)
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:18090/sms/?" + query);
+            request.Proxy = null;
+            HttpWebResponse response;
+            try { response = (HttpWebResponse)request.GetResponse(); }
+            catch (WebException ex) { response = (HttpWebResponse)ex.Response; }
+            using (response)
+            {
+                body = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                return (int)response.StatusCode;
+            }
         }
 
         public void Dispose()
@@ -80,41 +130,6 @@ namespace Tests.SmsServer
             f = fixture;
         }
 
-        // Polls until the query gives the expected value (the server works on its own threads).
-        string Until(string sql, string expected)
-        {
-            string value = null;
-            for (int i = 0; i < 200 && value != expected; i++, Thread.Sleep(100))
-                value = Convert.ToString(f.Db.GetScalar(sql));
-            return value;
-        }
-
-        // Whether the server logged a line LIKE the pattern into last_log since the fixture started.
-        bool Logged(string like)
-        {
-            return Until("SELECT COUNT(*) > 0 FROM last_log WHERE Descrizione LIKE '" + like + "' AND Data >= '" + Utils.GetSQLDate(f.Started) + "'", "1") == "1";
-        }
-
-        bool Sent(string number, string text)
-        {
-            string file = Path.Combine(f.StandIn.Spool, "sent");
-            return File.Exists(file) && File.ReadAllText(file).Contains(new OutboundMessage(number, text).Pdu);
-        }
-
-        static int Get(string query, out string body)
-        {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:18090/sms/?" + query);
-            request.Proxy = null;
-            HttpWebResponse response;
-            try { response = (HttpWebResponse)request.GetResponse(); }
-            catch (WebException ex) { response = (HttpWebResponse)ex.Response; }
-            using (response)
-            {
-                body = new StreamReader(response.GetResponseStream()).ReadToEnd();
-                return (int)response.StatusCode;
-            }
-        }
-
         // An SMS-DELIVER of "hellohello" from +39347123456<last>, time stamp 2024-03-15 10:<minute>:30.
         static string Deliver(char last, int minute)
         {
@@ -126,38 +141,38 @@ namespace Tests.SmsServer
         public void OutgoingRowIsSentAndAFailedSendIsCountedAndRetried()
         {
             f.Db.ExecuteSQL("INSERT INTO sms_uscita (destinatario, testo, data) VALUES ('+393471234567', 'dal db', NOW() - INTERVAL 1 SECOND)");
-            Assert.Equal(ServerFixture.SIM, Until("SELECT mittente FROM sms_uscita WHERE testo = 'dal db' AND inviato", ServerFixture.SIM));
-            Assert.True(Sent("+393471234567", "dal db"));
+            Assert.Equal(ServerFixture.SIM, f.Until("SELECT mittente FROM sms_uscita WHERE testo = 'dal db' AND inviato", ServerFixture.SIM));
+            Assert.True(f.Sent("+393471234567", "dal db"));
 
             f.StandIn.Drop("1.cmserror", "500");
             f.Db.ExecuteSQL("INSERT INTO sms_uscita (destinatario, testo, data) VALUES ('+393471234567', 'rifiutato', NOW() - INTERVAL 1 SECOND)");
-            Assert.Equal("1", Until("SELECT tentativi FROM sms_uscita WHERE testo = 'rifiutato' AND erroreInvio AND NOT inviato", "1"));
-            Assert.Equal(ServerFixture.SIM, Until("SELECT mittente FROM sms_uscita WHERE testo = 'rifiutato' AND inviato", ServerFixture.SIM));
+            Assert.Equal("1", f.Until("SELECT tentativi FROM sms_uscita WHERE testo = 'rifiutato' AND erroreInvio AND NOT inviato", "1"));
+            Assert.Equal(ServerFixture.SIM, f.Until("SELECT mittente FROM sms_uscita WHERE testo = 'rifiutato' AND inviato", ServerFixture.SIM));
         }
 
         [Fact]
         public void HttpSendAnswersAtOnceOrAfterTheSendAndRejectsBadRequests()
         {
             string body;
-            Assert.Equal(200, Get("numero=3471234567&testo=subito", out body));
-            Assert.Equal(200, Get("numero=3471234567&testo=atteso&blocking=1", out body));
+            Assert.Equal(200, ServerFixture.Get("numero=3471234567&testo=subito", out body));
+            Assert.Equal(200, ServerFixture.Get("numero=3471234567&testo=atteso&blocking=1", out body));
             Assert.Matches("sms inviato con id=[0-9]+$", body);
-            Assert.True(Sent("+393471234567", "subito") && Sent("+393471234567", "atteso"));
+            Assert.True(f.Sent("+393471234567", "subito") && f.Sent("+393471234567", "atteso"));
 
             f.StandIn.Drop("2.cmserror", "42");
-            Assert.Equal(500, Get("numero=3471234567&testo=fallito&blocking=1", out body));
+            Assert.Equal(500, ServerFixture.Get("numero=3471234567&testo=fallito&blocking=1", out body));
             Assert.Contains("+CMS ERROR: 42", body);
 
-            Assert.Equal(400, Get("numero=3471234567", out body));
-            Assert.Equal(400, Get("numero=12345&testo=x", out body));
-            Assert.Equal(400, Get("numero=3471234567&testo=" + new string('x', 161), out body));
+            Assert.Equal(400, ServerFixture.Get("numero=3471234567", out body));
+            Assert.Equal(400, ServerFixture.Get("numero=12345&testo=x", out body));
+            Assert.Equal(400, ServerFixture.Get("numero=3471234567&testo=" + new string('x', 161), out body));
         }
 
         [Fact]
         public void ReceivedSmsIsStoredAndPassedToTheWebReceiverUnlessTheSenderIsUnauthorized()
         {
             f.StandIn.Drop("1.cmt", Deliver('7', 21));
-            Assert.Equal("1", Until("SELECT COUNT(*) FROM sms_entrata WHERE mittente = '+393471234567' AND data = '2024-03-15 10:21:30'", "1"));
+            Assert.Equal("1", f.Until("SELECT COUNT(*) FROM sms_entrata WHERE mittente = '+393471234567' AND data = '2024-03-15 10:21:30'", "1"));
             string id = Convert.ToString(f.Db.GetScalar("SELECT ID FROM sms_entrata WHERE data = '2024-03-15 10:21:30'"));
             string called;
             while (f.Called.TryTake(out called, 10000) && called != "/ricevuto?id_messaggio=" + id) { }
@@ -165,7 +180,7 @@ namespace Tests.SmsServer
 
             f.Db.ExecuteSQL("INSERT INTO numeri_non_autorizzati VALUES ('+393471234568')");
             f.StandIn.Drop("2.cmt", Deliver('8', 22));
-            Assert.True(Logged("Sms Non Autorizzato%+393471234568%"));
+            Assert.True(f.Logged("Sms Non Autorizzato%+393471234568%"));
             Assert.Equal("0", Convert.ToString(f.Db.GetScalar("SELECT COUNT(*) FROM sms_entrata WHERE mittente = '+393471234568'")));
         }
 
@@ -173,11 +188,11 @@ namespace Tests.SmsServer
         public void MessageStoredOnTheSimIsListedStoredAndDeleted()
         {
             f.StandIn.Drop("1.sim", Deliver('7', 23));
-            Assert.Equal("1", Until("SELECT COUNT(*) FROM sms_entrata WHERE data = '2024-03-15 10:23:30'", "1"));
+            Assert.Equal("1", f.Until("SELECT COUNT(*) FROM sms_entrata WHERE data = '2024-03-15 10:23:30'", "1"));
             Thread.Sleep(1000);
             // the next listing would raise the first message again had it not been deleted
             f.StandIn.Drop("2.sim", Deliver('7', 24));
-            Assert.Equal("1", Until("SELECT COUNT(*) FROM sms_entrata WHERE data = '2024-03-15 10:24:30'", "1"));
+            Assert.Equal("1", f.Until("SELECT COUNT(*) FROM sms_entrata WHERE data = '2024-03-15 10:24:30'", "1"));
             Assert.Equal("1", Convert.ToString(f.Db.GetScalar("SELECT COUNT(*) FROM sms_entrata WHERE data = '2024-03-15 10:23:30'")));
         }
 
@@ -185,7 +200,7 @@ namespace Tests.SmsServer
         public void CallBecomesAStoredSmsWithTheSimsText()
         {
             f.StandIn.Drop("1.ring", "+393401112223");
-            Assert.Equal("Chiamata ricevuta", Until("SELECT testo FROM sms_entrata WHERE mittente = '+393401112223'", "Chiamata ricevuta"));
+            Assert.Equal("Chiamata ricevuta", f.Until("SELECT testo FROM sms_entrata WHERE mittente = '+393401112223'", "Chiamata ricevuta"));
         }
 
         [Fact]
@@ -193,21 +208,69 @@ namespace Tests.SmsServer
         {
             string body;
             f.StandIn.Drop("1.creg", "0");
-            Assert.True(Logged("%registrato alla rete ed % stato disabilitato"));
-            Assert.Equal(200, Get("numero=3471234567&testo=in%20attesa", out body));
+            Assert.True(f.Logged("%registrato alla rete ed % stato disabilitato"));
+            Assert.Equal(200, ServerFixture.Get("numero=3471234567&testo=in%20attesa", out body));
             Thread.Sleep(2000);
-            Assert.False(Sent("+393471234567", "in attesa"));
+            Assert.False(f.Sent("+393471234567", "in attesa"));
 
             f.StandIn.Drop("2.creg", "1");
-            for (int i = 0; i < 100 && !Sent("+393471234567", "in attesa"); i++)
+            for (int i = 0; i < 100 && !f.Sent("+393471234567", "in attesa"); i++)
                 Thread.Sleep(100);
-            Assert.True(Sent("+393471234567", "in attesa"));
+            Assert.True(f.Sent("+393471234567", "in attesa"));
+        }
+
+        [Fact]
+        public void SendingFromTheDatabaseGoesOnAfterItsConnectionsAreDropped()
+        {
+            // Dropped right after the modem's periodic check has logged, so the first to log on a dropped
+            // connection is the commander's own check of the outgoing table.
+            object last = f.Db.GetScalar("SELECT MAX(ID) FROM last_log");
+            f.Until("SELECT COUNT(*) > 0 FROM last_log WHERE ID > ? AND Descrizione LIKE '%attendeva la risposta OK'", "1", last);
+            foreach (DataRow row in f.Db.GetTable("SELECT id FROM information_schema.processlist WHERE user = 'smsserver' AND id <> CONNECTION_ID()").Rows)
+                using (OdbcCommand kill = f.Command("KILL ?", row[0]))
+                    kill.ExecuteNonQuery();
+            f.Db.ExecuteSQL("INSERT INTO sms_uscita (destinatario, testo, data) VALUES ('+393471234567', 'dopo la caduta', NOW() - INTERVAL 1 SECOND)");
+            Assert.Equal("1", f.Until("SELECT inviato FROM sms_uscita WHERE testo = 'dopo la caduta'", "1"));
         }
 
         [Fact]
         public void UssdRepliesAreLogged()
         {
-            Assert.True(Logged("Ricevuto messaggio USSD su COM43: Risposta a *123#"));
+            Assert.True(f.Logged("Ricevuto messaggio USSD su COM43: Risposta a *123#"));
+        }
+    }
+
+    // Each test runs a server of its own, since it takes the modem away.
+    public class SupervisionTests
+    {
+        [Fact]
+        public void HungModemIsRestartedAndTheServerGoesOnSending()
+        {
+            using (ServerFixture f = new ServerFixture(45))
+            {
+                f.StandIn.Signal("STOP");
+                Assert.True(f.Logged("Il gateway % è morto."));
+                f.StandIn.Signal("CONT");
+                Assert.True(f.Logged("Il gateway % è stato riavviato correttamente in seguito alla morte."));
+                string body;
+                Assert.Equal(200, ServerFixture.Get("numero=3471234567&testo=dopo%20il%20riavvio&blocking=1", out body));
+                Assert.True(f.Sent("+393471234567", "dopo il riavvio"));
+            }
+        }
+
+        [Fact]
+        public void ModemBackFromTheBlacklistSendsTheQueuedAndTheNewSms()
+        {
+            using (ServerFixture f = new ServerFixture(46))
+            {
+                f.StandIn.Dispose();
+                Assert.True(f.Logged("Il gateway % è stato spostato in blacklist"));
+                string body;
+                Assert.Equal(200, ServerFixture.Get("numero=3471234567&testo=in%20coda", out body));
+                f.StandIn = new ModemStandIn(46, ServerFixture.IMSI, ServerFixture.IMEI);
+                Assert.Equal(200, ServerFixture.Get("numero=3471234567&testo=nuovo&blocking=1", out body));
+                Assert.True(f.Sent("+393471234567", "in coda") && f.Sent("+393471234567", "nuovo"));
+            }
         }
     }
 
