@@ -52,7 +52,12 @@ public class CSVFormatter : IFormatter
     {
         if (graph is BinaryObject)
         {
-            m_bFormatter.Serialize(serializationStream, ((BinaryObject)graph).Container);
+            // In Base64, perché i byte non contengano separatori del CSV
+            MemoryStream ms = new MemoryStream();
+            m_bFormatter.Serialize(ms, ((BinaryObject)graph).Container);
+            StreamWriter sw = new StreamWriter(serializationStream);
+            sw.Write(Convert.ToBase64String(ms.ToArray()));
+            sw.Flush();
         }
         else
         {

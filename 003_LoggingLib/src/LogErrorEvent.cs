@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 
@@ -36,7 +37,7 @@ namespace LoggingLib
 
         public override string GetLogMessage()
         {
-            if (m_message != null && m_message == "")
+            if (string.IsNullOrEmpty(m_message) && m_exception != null)
                 return GetErrorsMessages(m_exception);
 
             return m_message;
@@ -49,7 +50,16 @@ namespace LoggingLib
 
             MemoryStream ms = new MemoryStream();
             BinaryFormatter bf = new BinaryFormatter();
-            bf.Serialize(ms, m_exception);
+            try
+            {
+                bf.Serialize(ms, m_exception);
+            }
+            catch (Exception)
+            {
+                bf.Serialize(ms, new SerializationException(
+                    "Errore del logger. Impossibile serializzare l'eccezione del tipo " + m_exception.GetType().Name)
+                    );
+            }
 
             return ms.ToArray();
         }

@@ -54,11 +54,22 @@ namespace Tests.LoggingLib
         public void CSVStreamLoggerWritesOneRowPerEvent()
         {
             MemoryStream stream = new MemoryStream();
-            new CSVStreamLogger(stream).LogEvents(new LogWarningEvent("attenzione"), new LogErrorEvent("errore", new Exception("x")));
+            CSVStreamLogger logger = new CSVStreamLogger(stream);
+            // un messaggio di 59 caratteri mette il byte ';' nella serializzazione binaria dell'errore
+            logger.LogEvents(new LogWarningEvent("attenzione"), new LogErrorEvent("errore", new Exception(new string('x', 59))));
+            logger.LogEvents(new LogErrorEvent("non serializzabile", new NotSerializableError()), new LogWarningEvent("dopo"));
             string text = Encoding.UTF8.GetString(stream.ToArray());
             Assert.StartsWith("Timestamp;TipoEvento;Messaggio;Errore\r\n", text);
             Assert.Contains(";Warning;attenzione\r\n", text);
             Assert.Contains(";Error;errore;", text);
+            Assert.Contains(";Warning;dopo\r\n", text);
+            string[] rows = text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(5, rows.Length);
+            Assert.Equal(new[] { 3, 2, 3, 3, 2 }, rows.Select(r => r.Count(c => c == ';')));
+        }
+
+        private class NotSerializableError : Exception
+        {
         }
 
         [Fact]

@@ -17,8 +17,8 @@ namespace LoggingLib.CSV
             DateTime tempDateTime = DateTime.Now;
             tempDateTime = tempDateTime.Date.AddDays(1);
             ts = tempDateTime.Subtract(DateTime.Now);
-            m_dayTimer = new Timer(new TimerCallback(DayTimer_Tick), null, 0, (int)ts.TotalMilliseconds);
-            Thread.Sleep(1000);
+            NewFile();
+            m_dayTimer = new Timer(new TimerCallback(DayTimer_Tick), null, (int)ts.TotalMilliseconds, (int)ts.TotalMilliseconds);
         }
 
         #region private methods
@@ -28,16 +28,19 @@ namespace LoggingLib.CSV
         private void DayTimer_Tick(object state)
         {
             if (DateTime.Now.Hour == 0)
-                m_dayTimer.Change(0, NEW_FILE_INTERVALL);
+                m_dayTimer.Change(NEW_FILE_INTERVALL, NEW_FILE_INTERVALL);
             NewFile();
         }
 
         private void NewFile()
         {
-            if (m_streamLog != null)
-                m_streamLog.Dispose();
-            m_logFileName = m_directory + DEFAULT_FILE_NAME + DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv";
-            m_streamLog = new FileStream(m_logFileName, FileMode.Create, FileAccess.Write, FileShare.Read, 1, FileOptions.WriteThrough);
+            lock (this)
+            {
+                if (m_streamLog != null)
+                    m_streamLog.Dispose();
+                m_logFileName = m_directory + DEFAULT_FILE_NAME + DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv";
+                m_streamLog = new FileStream(m_logFileName, FileMode.Create, FileAccess.Write, FileShare.Read, 1, FileOptions.WriteThrough);
+            }
         }
 
         #endregion

@@ -19,34 +19,42 @@ namespace LoggingLib.CSV
 
         public void LogEvents(params ILogEvent[] logEvent)
         {
-            CSVFormatter memStreamFormatter = new CSVFormatter();
-            memStreamFormatter.InitializeStream(
-                m_streamLog,
-                "Timestamp",
-                "TipoEvento",
-                "Messaggio",
-                "Errore");
-
-            for (int i = 0; i < logEvent.Length; i++)
+            lock (this)
             {
-                memStreamFormatter.Serialize(m_streamLog,
-                    logEvent[i].TimeStamp.ToString());
-                memStreamFormatter.Serialize(m_streamLog,
-                    logEvent[i].TypeOfEvent.ToString());
-
-                if (logEvent[i].GetError() != null)
+                CSVFormatter memStreamFormatter = new CSVFormatter();
+                // L'intestazione si scrive una sola volta per stream
+                if (m_streamWithHeader != m_streamLog)
                 {
-                    memStreamFormatter.Serialize(m_streamLog,
-                        logEvent[i].GetLogMessage());
-                    memStreamFormatter.Serialize(m_streamLog,
-                        new CSVFormatter.BinaryObject(logEvent[i].GetError()),
-                        true);
+                    memStreamFormatter.InitializeStream(
+                        m_streamLog,
+                        "Timestamp",
+                        "TipoEvento",
+                        "Messaggio",
+                        "Errore");
+                    m_streamWithHeader = m_streamLog;
                 }
-                else
+
+                for (int i = 0; i < logEvent.Length; i++)
                 {
                     memStreamFormatter.Serialize(m_streamLog,
-                        logEvent[i].GetLogMessage(),
-                        true);
+                        logEvent[i].TimeStamp.ToString());
+                    memStreamFormatter.Serialize(m_streamLog,
+                        logEvent[i].TypeOfEvent.ToString());
+
+                    if (logEvent[i].GetError() != null)
+                    {
+                        memStreamFormatter.Serialize(m_streamLog,
+                            logEvent[i].GetLogMessage());
+                        memStreamFormatter.Serialize(m_streamLog,
+                            new CSVFormatter.BinaryObject(logEvent[i].GetError()),
+                            true);
+                    }
+                    else
+                    {
+                        memStreamFormatter.Serialize(m_streamLog,
+                            logEvent[i].GetLogMessage(),
+                            true);
+                    }
                 }
             }
         }
@@ -97,5 +105,6 @@ namespace LoggingLib.CSV
         #endregion
 
         protected Stream m_streamLog;
+        private Stream m_streamWithHeader;
     }
 }

@@ -104,9 +104,14 @@ namespace LoggingLib.Mysql
             }
             catch (Exception exception)
             {
-                StreamWriter sw = new StreamWriter("logger.log", true);
-                sw.WriteLine(DateTime.Now.ToString() + " : " + exception.Message);
-                sw.Close();
+                try
+                {
+                    using (StreamWriter sw = new StreamWriter("logger.log", true))
+                        sw.WriteLine(DateTime.Now.ToString() + " : " + exception.Message);
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 

@@ -20,8 +20,14 @@ namespace LoggingLib.Mysql
             {
                 string sectionBackup = m_logger.Section;
                 m_logger.Section = m_section;
-                m_logger.LogEvents(logEvent);
-                m_logger.Section = sectionBackup;
+                try
+                {
+                    m_logger.LogEvents(logEvent);
+                }
+                finally
+                {
+                    m_logger.Section = sectionBackup;
+                }
             }
         }
 
