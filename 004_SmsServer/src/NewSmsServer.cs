@@ -229,13 +229,13 @@ namespace SmsServer {
                     gw.Start();
                 }
                 catch (Exception ex) {
-                    // The cast assumes every receiver that fails to start is a NewModemSmsGateway.
-                    m_logger.LogEvents(new LogNormalErrorEvent("Impossibile avviare il seguente gateway receiver " + gw.ToString() + " - " + ((NewModemSmsGateway)gw).Port.PortName, ex));
+                    // Only a NewModemSmsGateway has a port to name.
+                    m_logger.LogEvents(new LogNormalErrorEvent("Impossibile avviare il seguente gateway receiver " + gw.ToString() + " - " + (gw as NewModemSmsGateway)?.Port.PortName, ex));
                     m_receiverGateways.Remove(gw);
                     i--;
 
                     AlertMail mail = new AlertMail();
-                    mail.Send("Impossibile avviare il seguente gateway receiver " + gw.ToString() + " - " + ((NewModemSmsGateway)gw).Port.PortName);
+                    mail.Send("Impossibile avviare il seguente gateway receiver " + gw.ToString() + " - " + (gw as NewModemSmsGateway)?.Port.PortName);
                 }
             }
             m_smsLoopExit = false;
@@ -278,13 +278,14 @@ namespace SmsServer {
                     if (gateway.Status == StatusValues.Started && gateway.ModemID != "") {
                         if (gateway.ModemID == sim.ID) {
                             // CallToSms is set only when receive-call is enabled and the SIM
-                            // defines a call-service text; any other match clears it.
+                            // defines a call-service text; any other modem gateway that matches
+                            // has it cleared.
                             gateway.ModemPhoneNumber = sim.Number;
                             if (gateway is NewModemSmsGateway && ((ISmsReceiver)gateway).ReceiveCallEnabled && sim.CallService != "") {
                                 ((NewModemSmsGateway)gateway).CallToSms = true;
                                 ((NewModemSmsGateway)gateway).CallToSmsText = sim.CallService;
                             }
-                            else
+                            else if (gateway is NewModemSmsGateway)
                                 ((NewModemSmsGateway)gateway).CallToSms = false;
                         }
                     }
@@ -389,8 +390,12 @@ namespace SmsServer {
                 gatewayInviiRestarted = RestartGateway(ref gateway);
                 if (gatewayInviiRestarted)
                     m_gwnRR.Add((ISmsSender)gateway);
-                else
+                else {
+                    // The dead gateway leaves the receivers too, since it is disposed.
+                    if (gateway is ISmsReceiver)
+                        m_receiverGateways.Remove((ISmsReceiver)gateway);
                     return gatewayInviiRestarted;
+                }
             }
 
             if (nuovoGateway is ISmsReceiver && m_receiverGateways.Contains((ISmsReceiver)nuovoGateway)) {

@@ -9,6 +9,9 @@ using System.Threading;
 using ATSerialModem.Sms;
 using DatabaseLib;
 using SmsServer;
+using SmsServer.Commander;
+using SmsServer.Commander.Web;
+using SmsServer.Communication;
 using SmsServer.Configuration;
 using Xunit;
 
@@ -286,8 +289,7 @@ namespace Tests.SmsServer
             {
                 Console.SetOut(output);
                 Assert.Equal(1, Program.Main(new[] { "/nonexistent/SmsServer.config.xml" }));
-                Assert.Contains("SmsServer non avviato: Impossibile leggere la configurazione: ", output.ToString());
-                Assert.Contains("/nonexistent/SmsServer.config.xml", output.ToString());
+                Assert.Contains("SmsServer non avviato: Impossibile leggere il file di configurazione /nonexistent/SmsServer.config.xml: ", output.ToString());
 
                 using (new ModemStandIn(44, ServerFixture.IMSI, ServerFixture.IMEI))
                 {
@@ -301,6 +303,71 @@ namespace Tests.SmsServer
             {
                 Console.SetOut(stdout);
                 Console.SetIn(stdin);
+            }
+        }
+
+        [Fact]
+        public void CompactSectionsAndEmptyElementsAreRead()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "smsserver-compatto.xml");
+            File.WriteAllText(path, "<SmsServer><Settings><MySqlHost>localhost</MySqlHost><MySqlDB>smsserver</MySqlDB></Settings>"
+                + "<Gateway/><Commander><type>x</type></Commander></SmsServer>");
+            XmlConfigurationReader config = new XmlConfigurationReader(path);
+            config.ReadConfiguration();
+            Assert.Equal("localhost", config.GlobalSettings["MySqlHost"]);
+            Assert.Empty(Assert.Single(config.GatewayConfigs));
+            Assert.Equal("x", Assert.Single(config.CommanderConfig)["type"]);
+        }
+    }
+
+    public class WebCommanderSenderTests
+    {
+        [Fact]
+        public void BlockingRequestIsAnsweredWithTwoSubscribersAndStatusIsStoppedOutsideStartStop()
+        {
+            WebCommanderSender sender = new WebCommanderSender(new Uri("http://127.0.0.1:18092/sms/"), 10000);
+            Assert.Equal(CommanderStatusValues.Stopped, sender.Status);
+            sender.SendSms += (commander, sms) => { Thread.Sleep(500); commander.SendComplete(sms, 0); };
+            sender.SendSms += (commander, sms) => { };
+            sender.Start();
+            for (int i = 0; i < 2; i++)
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:18092/sms/?numero=3471234567&testo=due&blocking=1");
+                request.Proxy = null;
+                request.Timeout = 5000;
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                    Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            }
+            sender.Stop();
+            Assert.Equal(CommanderStatusValues.Stopped, sender.Status);
+            sender.Dispose();
+        }
+    }
+
+    public class ModemWithoutHandlersTests
+    {
+        [Fact]
+        public void GatewayAndRoundRobinStartAndSendWithNoHandlerAttached()
+        {
+            using (ModemStandIn modem = new ModemStandIn(47, ServerFixture.IMSI, ServerFixture.IMEI))
+            {
+                NewModemSmsGateway gateway = new NewModemSmsGateway(modem.Port);
+                gateway.Start();
+                EntitySms sms = new EntitySms("da solo", DateTime.Now, PhoneNumber.NoNumber, new PhoneNumber("3471234567"), 100, EntitySms.TipoSms.In_Uscita);
+                gateway.SendSms(ref sms);
+                gateway.Stop();
+
+                RoundRobinNewISmsSender roundRobin = new RoundRobinNewISmsSender();
+                roundRobin.Add(gateway);
+                roundRobin.Start();
+                Assert.Equal(StatusValues.Started, roundRobin.Status);
+                sms = new EntitySms("in gruppo", DateTime.Now, PhoneNumber.NoNumber, new PhoneNumber("3471234567"), 100, EntitySms.TipoSms.In_Uscita);
+                roundRobin.SendSms(ref sms);
+                roundRobin.Stop();
+
+                string sent = File.ReadAllText(Path.Combine(modem.Spool, "sent"));
+                Assert.Contains(new OutboundMessage("+393471234567", "da solo").Pdu, sent);
+                Assert.Contains(new OutboundMessage("+393471234567", "in gruppo").Pdu, sent);
             }
         }
     }

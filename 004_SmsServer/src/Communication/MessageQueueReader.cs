@@ -43,26 +43,29 @@ namespace SmsServer.Communication
             }
             set
             {
-                if (value == 0 && m_timerTimeOut != null)
+                lock (m_msgsQueue)
                 {
-                    m_timerTimeOut.Stop();
-                    m_timerTimeOut.Dispose();
-                    m_timerTimeOut = null;
+                    if (value == 0 && m_timerTimeOut != null)
+                    {
+                        m_timerTimeOut.Stop();
+                        m_timerTimeOut.Dispose();
+                        m_timerTimeOut = null;
+                    }
+                    else if (value > 0 && m_timerTimeOut != null)
+                    {
+                        m_timerTimeOut.Stop();
+                        m_timerTimeOut.Interval = value * 1000;
+                        m_timerTimeOut.Start();
+                    }
+                    else if (value > 0 && m_timerTimeOut == null)
+                    {
+                        // A timer created here starts at once, unlike the one made in the constructor.
+                        m_timerTimeOut = new Timer(value * 1000);
+                        m_timerTimeOut.Elapsed += m_timerTimeOut_Elapsed;
+                        m_timerTimeOut.Start();
+                    }
                 }
-                else if (value > 0 && m_timerTimeOut != null)
-                {
-                    m_timerTimeOut.Stop();
-                    m_timerTimeOut.Interval = value * 1000;
-                    m_timerTimeOut.Start();
                 }
-                else if (value > 0 && m_timerTimeOut == null)
-                {
-                    // A timer created here starts at once, unlike the one made in the constructor.
-                    m_timerTimeOut = new Timer(value * 1000);
-                    m_timerTimeOut.Elapsed += m_timerTimeOut_Elapsed;
-                    m_timerTimeOut.Start();
-                }
-            }
         }
 
         #endregion
@@ -120,8 +123,9 @@ namespace SmsServer.Communication
                 {
                     // The timer is stopped while draining, so the timeout counts only idle time.
                     m_ready.WaitOne();
-                    if (m_timerTimeOut != null)
-                        m_timerTimeOut.Stop();
+                    lock (m_msgsQueue)
+                        if (m_timerTimeOut != null)
+                            m_timerTimeOut.Stop();
 
                     T received;
                     // Drains everything per signal, because several AddMessage calls can collapse
@@ -130,8 +134,13 @@ namespace SmsServer.Communication
                     {
                         lock (m_msgsQueue)
                         {
+                            // Reset only here, under the lock, so a message added after this
+                            // check still signals the next WaitOne.
                             if (m_msgsQueue.Count <= 0)
+                            {
+                                m_ready.Reset();
                                 break;
+                            }
                             received = m_msgsQueue.Dequeue();
                         }
 
@@ -140,11 +149,11 @@ namespace SmsServer.Communication
                             foreach (QueueReceivedMessageDelegate<T> ev in MessageReceived.GetInvocationList())
                                 ev(received);
                     }
-                    m_ready.Reset();
                     // Restarting after each drain makes TimedOut fire after Timeout seconds with
-                    // no messages.
-                    if (m_timerTimeOut != null)
-                        m_timerTimeOut.Start();
+                    // no messages. The timer is used under the lock that Timeout and Dispose take.
+                    lock (m_msgsQueue)
+                        if (m_timerTimeOut != null)
+                            m_timerTimeOut.Start();
                 }
             }
             catch (ThreadAbortException)

@@ -63,6 +63,11 @@ namespace SmsServer.Communication
         private object m_ModemStatusSync = new object();
 
         /// <summary>
+        /// Serializes SendATCommand, so one command at a time uses the wait handle.
+        /// </summary>
+        private object m_SendATCommandSync = new object();
+
+        /// <summary>
         /// The default is applied to the modem by InitializeModem.
         /// </summary>
         private ReceiveSmsMode m_ReceiveSmsMode = ReceiveSmsMode.DIRECT_FOWARD;
@@ -167,7 +172,16 @@ namespace SmsServer.Communication
                 if (!(m_ReceiveSmsMode == value))
                 {
                     RaiseModemStatusChanged(ModemStatusValues.Busy);
-                    SetReceiveSmsMode(value);
+                    try
+                    {
+                        SetReceiveSmsMode(value);
+                    }
+                    catch (Exception)
+                    {
+                        // As in SendSms, the modem is probed again so that it does not stay Busy.
+                        CheckModem();
+                        throw;
+                    }
                     RaiseModemStatusChanged(ModemStatusValues.OK);
                 }
             }
@@ -179,9 +193,18 @@ namespace SmsServer.Communication
         public void ReadAllMessage()
         {
             RaiseModemStatusChanged(ModemStatusValues.Busy);
-            SendATCommand(new ATSerialModem.ATCommands.AT_CMGL(
-                ATSerialModem.ATCommands.MESSAGE_FORMAT.PDU_MODE,
-                ATSerialModem.ATCommands.AT_CMGL.MESSAGE_STATUS.ALL));
+            try
+            {
+                SendATCommand(new ATSerialModem.ATCommands.AT_CMGL(
+                    ATSerialModem.ATCommands.MESSAGE_FORMAT.PDU_MODE,
+                    ATSerialModem.ATCommands.AT_CMGL.MESSAGE_STATUS.ALL));
+            }
+            catch (Exception)
+            {
+                // As in SendSms, the modem is probed again so that it does not stay Busy.
+                CheckModem();
+                throw;
+            }
             RaiseModemStatusChanged(ModemStatusValues.OK);
         }
 
@@ -453,6 +476,8 @@ namespace SmsServer.Communication
                         m_modem = new ATSerialModem.SerialModem(m_comSettings, m_logger);
                         m_modem.ATCommandReceived += m_modem_ATCommandReceived;
                         m_LastSentCommand = null;
+                        if (m_areWaitingForResponse != null)
+                            m_areWaitingForResponse.Close();
                         m_areWaitingForResponse = new AutoResetEvent(false);
                         m_asrUnsolicitedCommands = new AsyncRunner(30000);
                         m_athSending = false;
@@ -475,8 +500,14 @@ namespace SmsServer.Communication
                     }
                     catch (Exception ex)
                     {
-                        // On any failure the statuses return to Stopped, Disconnected and KO, and
-                        // the exception goes back to the caller.
+                        // On any failure what this start created is released, the port included, the
+                        // statuses return to Stopped, Disconnected and KO, and the exception goes
+                        // back to the caller.
+                        m_tmrCheckModem.Dispose();
+                        m_asrUnsolicitedCommands.Dispose();
+                        m_modem.ATCommandReceived -= m_modem_ATCommandReceived;
+                        m_modem.Dispose();
+                        m_modem = null;
                         RaiseStatusChanged(StatusValues.Stopped);
                         RaiseLinkStatusChanged(ModemLinkStatusValues.Disconnected);
                         RaiseModemStatusChanged(ModemStatusValues.KO);
@@ -487,7 +518,7 @@ namespace SmsServer.Communication
         }
 
         /// <summary>
-        /// The timer is halted first so that no check runs while the port closes. Errors from
+        /// The timer is released first so that no check runs while the port closes. Errors from
         /// Disconnect and Dispose are swallowed so that the statuses still reach Stopped and
         /// Disconnected.
         /// </summary>
@@ -497,7 +528,7 @@ namespace SmsServer.Communication
             {
                 System.Console.WriteLine("Modem stopping in " + m_comSettings.PortName);
                 RaiseStatusChanged(StatusValues.Stopping);
-                m_tmrCheckModem.Change(-1, -1);
+                m_tmrCheckModem.Dispose();
                 m_asrUnsolicitedCommands.Dispose();
                 try
                 {
@@ -524,8 +555,10 @@ namespace SmsServer.Communication
 
         public void Dispose()
         {
-            m_tmrCheckModem.Dispose();
-            m_asrUnsolicitedCommands.Dispose();
+            if (m_tmrCheckModem != null)
+                m_tmrCheckModem.Dispose();
+            if (m_asrUnsolicitedCommands != null)
+                m_asrUnsolicitedCommands.Dispose();
             if (m_modem != null)
                 m_modem.Dispose();
         }
@@ -718,7 +751,8 @@ namespace SmsServer.Communication
 
         /// <summary>
         /// A check is skipped while an operation has the modem Busy, so a probe is not mixed into a
-        /// multi-step exchange. This path does not take lock(this).
+        /// multi-step exchange. This path does not take lock(this); SendATCommand still runs one
+        /// command at a time.
         /// </summary>
         private void m_tmrCheckModem_Tick(object state)
         {
@@ -773,7 +807,7 @@ namespace SmsServer.Communication
         /// </summary>
         private void SetCallToSmsConvert(bool value)
         {
-            if (m_modem.IsConnected())
+            if (m_modem != null && m_modem.IsConnected())
             {
                 if (SafeSendATCommand(new ATSerialModem.ATCommands.AT_CLIP(value ?
                     ATSerialModem.ATCommands.AT_CLIP.CLIP_MODE.enables_presentation :
@@ -793,7 +827,7 @@ namespace SmsServer.Communication
         private ReceiveSmsMode SetReceiveSmsMode(ReceiveSmsMode mode)
         {
             bool success;
-            if (m_modem.IsConnected())
+            if (m_modem != null && m_modem.IsConnected())
             {
                 switch (mode)
                 {
@@ -839,8 +873,7 @@ namespace SmsServer.Communication
         private ATSerialModem.ATCommands.AOutboundATCommand SendATCommand(ATSerialModem.ATCommands.AOutboundATCommand atCommand)
         {
             // The link status must already be Connected. Start raises it before InitializeModem
-            // for this reason; with no handler on ModemLinkStatusChanged it stays Disconnected and
-            // every command fails here.
+            // for this reason.
             if (this.ModemLinkStatus != ModemLinkStatusValues.Connected)
                 throw new SmsServer.Communication.CommunicationExceptions.ModemNotConnectedException(m_comSettings);
 
@@ -853,10 +886,7 @@ namespace SmsServer.Communication
                 throw new ModemNotConnectedException(m_comSettings);
             }
 
-            if (m_LastSentCommand == null)
-                m_LastSentCommand = atCommand;
-
-            lock (m_LastSentCommand)
+            lock (m_SendATCommandSync)
             {
                 try
                 {
@@ -908,7 +938,7 @@ namespace SmsServer.Communication
 
         private void RaiseStatusChanged(StatusValues statusValues)
         {
-            if (statusValues != m_Status && m_ModemStatusChanged != null)
+            if (statusValues != m_Status)
             {
                 m_Status = statusValues;
                 m_logger.LogEvents(new LoggingLib.LogInformationEvent(String.Format("Modem {0}: {1}.", m_comSettings.PortName, statusValues)));
@@ -916,43 +946,46 @@ namespace SmsServer.Communication
         }
 
         /// <summary>
-        /// The stored link status changes only when a handler is attached.
+        /// The stored link status changes also when no handler is attached.
         /// </summary>
         private void RaiseLinkStatusChanged(ModemLinkStatusValues modemLinkStatusValues)
         {
-            if (modemLinkStatusValues != m_ModemLinkStatus && m_ModemLinkStatusChanged != null)
+            if (modemLinkStatusValues != m_ModemLinkStatus)
             {
                 m_ModemLinkStatus = modemLinkStatusValues;
-                m_ModemLinkStatusChanged(this, modemLinkStatusValues);
+                if (m_ModemLinkStatusChanged != null)
+                    m_ModemLinkStatusChanged(this, modemLinkStatusValues);
             }
         }
 
         /// <summary>
-        /// The stored network status changes only when a handler is attached.
+        /// The stored network status changes also when no handler is attached.
         /// </summary>
         private void RaiseNetworkStatusChanged(NetworkStatusValues networkStatusValues)
         {
-            if (networkStatusValues != m_NetworkStatus && m_NetStatusChanged != null)
+            if (networkStatusValues != m_NetworkStatus)
             {
                 m_NetworkStatus = networkStatusValues;
-                m_NetStatusChanged(this, networkStatusValues);
+                if (m_NetStatusChanged != null)
+                    m_NetStatusChanged(this, networkStatusValues);
             }
         }
 
         /// <summary>
         /// The comparison, the store and the event run under one lock because the timer, the
         /// AsyncRunner and callers all change the modem status. Handlers run while that lock is
-        /// held. The stored value changes only when a handler is attached, so with none ModemStatus
-        /// keeps its previous value, which SendSms checks.
+        /// held. The stored value changes also when no handler is attached, since SendSms checks
+        /// ModemStatus.
         /// </summary>
         private void RaiseModemStatusChanged(ModemStatusValues modemStatusValues)
         {
             lock (this.m_ModemStatusSync)
             {
-                if (modemStatusValues != m_ModemStatus && m_ModemStatusChanged != null)
+                if (modemStatusValues != m_ModemStatus)
                 {
                     m_ModemStatus = modemStatusValues;
-                    m_ModemStatusChanged(this, modemStatusValues);
+                    if (m_ModemStatusChanged != null)
+                        m_ModemStatusChanged(this, modemStatusValues);
                 }
             }
         }

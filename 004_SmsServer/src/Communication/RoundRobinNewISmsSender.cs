@@ -105,7 +105,8 @@ namespace SmsServer.Communication
             {
                 if (m_BlackList.Count == 0) return;
                 // The timer is disarmed for the whole pass so that a slow modem Start cannot
-                // overlap the next callback. It is re-armed after the loop.
+                // overlap the next callback. It is re-armed after the loop, unless Stop came
+                // meanwhile.
                 m_BlackListTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 
                 for (int i = 0; i < m_BlackList.Count; i++)
@@ -117,6 +118,8 @@ namespace SmsServer.Communication
                         // handlers again, and the combined status is then evaluated with it.
                         bl_sender.Start();
                         m_BlackList.Remove(bl_sender);
+                        // The next modem has slid into slot i.
+                        i--;
                         AddGateway(bl_sender);
                         CheckModemStatus();
                         m_Logger.LogEvents(new LogInformationEvent("Il gateway " + bl_sender.ModemID + " è stato spostato nella whitelist"));
@@ -133,7 +136,8 @@ namespace SmsServer.Communication
                     }
                 }
 
-                m_BlackListTimer.Change(BLACKLIST_TIMEOUT, BLACKLIST_TIMEOUT);
+                if (Status == StatusValues.Started)
+                    m_BlackListTimer.Change(BLACKLIST_TIMEOUT, BLACKLIST_TIMEOUT);
             }
         }
 
@@ -197,7 +201,10 @@ namespace SmsServer.Communication
             lock (this)
             { //se modem_ok e network_status=reg torna ok e reg
                 //Controlla lo status di tutti gli smsgateway aggiunti all'rr.
-                foreach (ISmsSender sender in m_WhiteList)
+                ISmsSender[] senders;
+                lock (m_WhiteList)
+                    senders = m_WhiteList.ToArray();
+                foreach (ISmsSender sender in senders)
                 {
                     switch (sender.ModemStatus)
                     {
@@ -299,8 +306,12 @@ namespace SmsServer.Communication
             
             // Sorting reorders the whitelist in place, so GetSender indexes change after every
             // send.
-            m_WhiteList.Sort(new SmsSenderUsageComparer());
-            ISmsSender best = m_WhiteList[0];
+            ISmsSender best;
+            lock (m_WhiteList)
+            {
+                m_WhiteList.Sort(new SmsSenderUsageComparer());
+                best = m_WhiteList[0];
+            }
             
             // The check is repeated on the chosen modem because the combined state can lag behind
             // the individual modems.
@@ -312,7 +323,8 @@ namespace SmsServer.Communication
                 int ret = best.SendSms(ref sms);
                 // The counter is incremented only after a send succeeds. A thrown exception leaves
                 // it unchanged.
-                m_SmsSent++;
+                lock (m_WhiteList)
+                    m_SmsSent++;
                 return ret;
             }
             catch (Exception e) { throw e; }
@@ -348,8 +360,9 @@ namespace SmsServer.Communication
                 // The counter is set before any start is dispatched, so an early completion cannot
                 // be missed.
                 m_modems_to_start = m_WhiteList.Count;
-                for(int i=0; i < m_WhiteList.Count; i++)
-                    m_asrModemsStart.AsyncStart(new AsyncRunner.OneParamFunction(StartModem), m_WhiteList[i]);
+                // A copy, because a modem that fails at once leaves the whitelist meanwhile.
+                foreach (ISmsSender modem in m_WhiteList.ToArray())
+                    m_asrModemsStart.AsyncStart(new AsyncRunner.OneParamFunction(StartModem), modem);
                 // Polls every 500 ms until every modem's start has completed or failed. With an
                 // empty whitelist the loop is skipped, the status stays Unknown, and Start ends in
                 // Stop.
@@ -380,15 +393,26 @@ namespace SmsServer.Communication
         public void Stop()
         {
             RaiseStatusChanged(StatusValues.Stopping);
-            // The timer is disarmed first so that a blacklist pass cannot restart modems while
-            // they are being stopped.
-            m_BlackListTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            // The timer is disarmed first, after any running blacklist pass, so that no pass can
+            // restart modems while they are being stopped.
+            lock (m_BlackList)
+                m_BlackListTimer.Change(Timeout.Infinite, Timeout.Infinite);
             try
             {
+                // Every modem is stopped even when one fails; the last error is rethrown below.
+                Exception stopError = null;
                 for (int i = 0; i < m_WhiteList.Count; i++)
-                    m_WhiteList[i].Stop();
+                {
+                    try { m_WhiteList[i].Stop(); }
+                    catch (Exception e) { stopError = e; }
+                }
                 for (int i = 0; i < m_BlackList.Count; i++)
-                    m_BlackList[i].Stop();
+                {
+                    try { m_BlackList[i].Stop(); }
+                    catch (Exception e) { stopError = e; }
+                }
+                if (stopError != null)
+                    throw stopError;
             }
             catch (Exception e)
             {
@@ -427,21 +451,22 @@ namespace SmsServer.Communication
         
         private void RaiseModemStatusChanged(ModemStatusValues newState)
         {
-            // Nothing is stored when there is no subscriber, so ModemStatus stays at its last
-            // value until ModemStatusChanged has a handler. Start and SendSms both depend on
-            // ModemStatus.
-            if (m_RrStatus == newState || ModemStatusChanged == null)
+            // The state is stored also when there is no subscriber, because Start and SendSms
+            // both depend on ModemStatus.
+            if (m_RrStatus == newState)
                 return;
             m_RrStatus = newState;
-            ModemStatusChanged(this, newState);
+            if (ModemStatusChanged != null)
+                ModemStatusChanged(this, newState);
         }
         
         private void RaiseNetworkStatusChanged(NetworkStatusValues lastNetState)
         {
-            if (m_RrNetworkStatus == lastNetState || NetStatusChanged == null)
+            if (m_RrNetworkStatus == lastNetState)
                 return;
             m_RrNetworkStatus = lastNetState;
-            NetStatusChanged(this, lastNetState);
+            if (NetStatusChanged != null)
+                NetStatusChanged(this, lastNetState);
         }
 
         #endregion
@@ -485,6 +510,8 @@ namespace SmsServer.Communication
             // RemoveGateway detaches the handlers and also drops the modem from the blacklist.
             foreach(ISmsSender sender in m_WhiteList.ToArray())
                 RemoveGateway(sender);
+            foreach(ISmsSender sender in m_BlackList.ToArray())
+                RemoveGateway(sender);
             
             //Svuota la white list
             lock (m_WhiteList)
@@ -507,8 +534,9 @@ namespace SmsServer.Communication
             {
                 //non sono interessato a stampare
             }
-            lock (m_WhiteList)
-                lock (m_BlackList)
+            // Blacklist first, then whitelist: the order BlackListCheck takes them in.
+            lock (m_BlackList)
+                lock (m_WhiteList)
                     return m_WhiteList.Remove(item) || m_BlackList.Remove(item);
         }
         

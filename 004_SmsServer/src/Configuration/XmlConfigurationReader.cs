@@ -60,9 +60,10 @@ namespace SmsServer.Configuration
         /// </summary>
         public void ReadConfiguration()
         {
+            XmlTextReader reader = null;
             try
             {
-                XmlTextReader reader = new XmlTextReader(m_xmlFilePath);
+                reader = new XmlTextReader(m_xmlFilePath);
                 // No resolver, so external DTDs and entities are not fetched while reading.
                 reader.XmlResolver = null;
                 while (reader.Read())
@@ -87,13 +88,17 @@ namespace SmsServer.Configuration
                         }
                     }
                 }
-                reader.Close();
             }
             catch (Exception ex)
             {
                 // Any failure, including a missing file, surfaces as CannotReadConfigFileException
                 // with the original as inner exception.
                 throw new CannotReadConfigFileException("Impossibile leggere il file di configurazione " + m_xmlFilePath, ex);
+            }
+            finally
+            {
+                if (reader != null)
+                    reader.Close();
             }
         }
 
@@ -106,10 +111,11 @@ namespace SmsServer.Configuration
             Hashtable options = new Hashtable();
 
             String nomeNodo = xml.Name;
-            // This first Read moves past the start tag; the loop's own Read then skips one more
-            // node, so the layout assumes whitespace or text first.
-            xml.Read();
+            // An empty element such as <Gateway/> has no children and no end tag.
+            if (xml.IsEmptyElement)
+                return options;
 
+            // The loop's first Read moves past the start tag.
             while (xml.Read() && xml.Name != nomeNodo)
             {
                 XmlNodeType Type = xml.NodeType;

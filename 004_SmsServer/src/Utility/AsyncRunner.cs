@@ -58,9 +58,11 @@ namespace SmsServer.Utility
 
             MethodContainer method = new MethodContainer(function, parameter, methodThread, tmr);
 
-            methodThread.Start(method);
+            // Added before the start, so a function that ends at once finds its entry to remove.
+            lock (m_Threads)
+                m_Threads.Add(methodThread, tmr);
 
-            m_Threads.Add(methodThread, tmr);
+            methodThread.Start(method);
         }
 
         /// <summary>
@@ -100,7 +102,9 @@ namespace SmsServer.Utility
             catch (ThreadAbortException)
             {
                 // An abort from the timer and an abort from Dispose both land here, so both are
-                // reported as a TimeoutException.
+                // reported as a TimeoutException. The abort is cancelled so that the cleanup
+                // below still runs; the thread ends right after it.
+                Thread.ResetAbort();
                 if (ErrorReceived != null)
                     ErrorReceived(container.FunctionParameter, new TimeoutException());
             }
@@ -131,7 +135,8 @@ namespace SmsServer.Utility
                 threadTimer.Dispose();
 
                 // Remove Thread from Threads Collection.
-                m_Threads.Remove(Thread.CurrentThread);
+                lock (m_Threads)
+                    m_Threads.Remove(Thread.CurrentThread);
             }
             catch (Exception) { }
         }
@@ -142,7 +147,9 @@ namespace SmsServer.Utility
         /// </summary>
         public void Dispose()
         {
-            Thread[] threadsArray = m_Threads.Keys.ToArray();
+            Thread[] threadsArray;
+            lock (m_Threads)
+                threadsArray = m_Threads.Keys.ToArray();
 
             for (int i = 0; i < threadsArray.Length; i++)
 	        {

@@ -58,7 +58,10 @@ namespace SmsServer.Commander.MySql
             m_logger.LogEvents( new LogFatalErrorEvent( "Errore durante il controllo di nuovi sms da inviare:" + ex.Message.ToString(), ex ) );
          }
 
-         this.m_tmrCheckTable.Start();
+         // Not after a Stop that came while this ran.
+         lock ( this.m_tmrCheckTable )
+            if ( m_status == CommanderStatusValues.Started )
+               this.m_tmrCheckTable.Start();
       }
       #endregion
 
@@ -66,10 +69,11 @@ namespace SmsServer.Commander.MySql
       private List<EntitySms> LeggiMessaggiDaInviare()
       {
          List<EntitySms> lista = new List<EntitySms>( 1 );
+         SmartDataReader reader = null;
 
          try
          {
-            SmartDataReader reader = this.m_db.GetSmartReader( this.m_sqlqinuscita );
+            reader = this.m_db.GetSmartReader( this.m_sqlqinuscita );
 
             while (reader.Read())
             {
@@ -87,6 +91,11 @@ namespace SmsServer.Commander.MySql
          {
             m_logger.LogEvents( new LogFatalErrorEvent( "Errore durante la lettura di nuovi messaggi da inviare", ex ) );
             throw ex;
+         }
+         finally
+         {
+            if ( reader != null )
+               reader.Reader.Close();
          }
 
          return lista;
@@ -196,9 +205,12 @@ namespace SmsServer.Commander.MySql
          try
          {
             this.m_db.Connect();
-            this.m_tmrCheckTable.Start();
-            m_logger.LogEvents( new LogInformationEvent( "MySqlCommander avviato correttamente." ) );
-            m_status = CommanderStatusValues.Started;
+            lock ( this.m_tmrCheckTable )
+            {
+               this.m_tmrCheckTable.Start();
+               m_logger.LogEvents( new LogInformationEvent( "MySqlCommander avviato correttamente." ) );
+               m_status = CommanderStatusValues.Started;
+            }
          }
          catch ( Exception ex )
          {
@@ -211,9 +223,12 @@ namespace SmsServer.Commander.MySql
          if( m_status == CommanderStatusValues.Stopped ) return;
          try
          {
-            this.m_tmrCheckTable.Stop();
-            m_logger.LogEvents( new LogInformationEvent( "MySqlCommander arrestato correttamente." ) );
-            m_status = CommanderStatusValues.Stopped;
+            lock ( this.m_tmrCheckTable )
+            {
+               this.m_tmrCheckTable.Stop();
+               m_logger.LogEvents( new LogInformationEvent( "MySqlCommander arrestato correttamente." ) );
+               m_status = CommanderStatusValues.Stopped;
+            }
          }
          catch ( Exception ex )
          {

@@ -123,6 +123,8 @@ namespace SmsServer.Commander.Web
 				response.OutputStream.Close();
 				response.Close();
 			} catch (Exception e) {
+				// La risposta non scritta viene comunque chiusa
+				response.Abort();
 				if (logger != null) logger.LogEvents(new LogWarningEvent("WebCommanderSender: Impossibile inviare il responso http. StatusCode=" + response.StatusCode.ToString(), e));
 			}
 		}
@@ -134,30 +136,31 @@ namespace SmsServer.Commander.Web
 		{
 			if (SendSms != null)
 			{
+				// Solo se l'http request comporta una risposta (è bloccante): una sola voce per
+				// sms, qualunque sia il numero dei destinatari dell'evento
+				if (response != null)
+				{
+					Timer t = null;
+					// Se il timeout è minore di infinito ed è > 0 aggiunge un timer per la cancellazione
+					if (Timeout > 0 && Timeout < int.MaxValue)
+					{
+						t = new Timer(new TimerCallback(SendTimeout), new object[]{entitySms, response}, Timeout, System.Threading.Timeout.Infinite);
+					}
+
+					m_sms_request_hash_mutex.WaitOne();
+					m_sms_request_hash.Add(
+						entitySms.ObjectGuid,		// Id sms inviato
+						new object[] {
+							response,	// Oggetto risposta http da inviare quando arriva conferma da SendComplete o SendFailed
+							t			// Timer del timeout di risposta
+						});
+					
+					m_sms_request_hash_mutex.ReleaseMutex();
+				}
+
 				// Singolo broadcast
 				foreach (SendSmsDelegate d in SendSms.GetInvocationList())
 				{
-					// Solo se l'http request comporta una risposta (è bloccante)
-					if (response != null)
-					{
-						Timer t = null;
-						// Se il timeout è minore di infinito ed è > 0 aggiunge un timer per la cancellazione
-						if (Timeout > 0 && Timeout < int.MaxValue)
-						{
-							t = new Timer(new TimerCallback(SendTimeout), new object[]{entitySms, response}, Timeout, System.Threading.Timeout.Infinite);
-						}
-
-						m_sms_request_hash_mutex.WaitOne();
-						m_sms_request_hash.Add(
-							entitySms.ObjectGuid,		// Id sms inviato
-							new object[] {
-								response,	// Oggetto risposta http da inviare quando arriva conferma da SendComplete o SendFailed
-								t			// Timer del timeout di risposta
-							});
-						
-						m_sms_request_hash_mutex.ReleaseMutex();
-					}
-
 					// Chiama tutti, è di tipo fire and forget
 					d.BeginInvoke(this, entitySms, null, null);
 				}
@@ -180,7 +183,7 @@ namespace SmsServer.Commander.Web
 			// Siamo stati noi a inviare la risposta?
 			if (i)
 			{
-				SendHttpResponse(response, HttpStatusCode.InternalServerError, "errore invio sms: timeout di risposta dal gateway.");
+				SendHttpResponse(response, HttpStatusCode.InternalServerError, "errore invio sms: timeout di risposta dal gateway.", m_logger);
 				m_logger.LogEvents(new LogErrorEvent("Timeout di risposta dal gateway.", new TimeoutException("Timeout di risposta dal gateway."), DateTime.Now, LogEventType.Error));
 			}
 		}
@@ -211,7 +214,7 @@ namespace SmsServer.Commander.Web
 			{
 				// Se la richiesta ha un timeout
 				if (t != null) t.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);	// Disattiva il timer
-				SendHttpResponse(response, HttpStatusCode.OK, "sms inviato con id=" + sms.SentSimID);
+				SendHttpResponse(response, HttpStatusCode.OK, "sms inviato con id=" + sms.SentSimID, m_logger);
 			}
 		}
 
@@ -241,7 +244,7 @@ namespace SmsServer.Commander.Web
 				if (t != null) t.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);	// Disattiva il timer
 				string err = "";
 				if (sms.Error != null) err = sms.Error.ToString();
-				SendHttpResponse(response, HttpStatusCode.InternalServerError, "errore invio sms " + err);
+				SendHttpResponse(response, HttpStatusCode.InternalServerError, "errore invio sms " + err, m_logger);
 
 				m_logger.LogEvents(new LogErrorEvent("Errore nell'invio dell'sms.", sms.Error, DateTime.Now, LogEventType.Error));
 
@@ -257,7 +260,7 @@ namespace SmsServer.Commander.Web
 		{
 			get
 			{
-				switch (server.RunState)
+				switch (server == null ? WebServer.State.Stopped : server.RunState)
 				{
 					case WebServer.State.Stopped:
 					case WebServer.State.Stopping:
@@ -293,7 +296,8 @@ namespace SmsServer.Commander.Web
 
 		public void Dispose()
 		{
-			server.Dispose();
+			if (server != null)
+				server.Dispose();
 		}
 	}
 }

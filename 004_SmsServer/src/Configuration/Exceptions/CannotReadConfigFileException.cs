@@ -5,6 +5,6 @@ namespace SmsServer.Configuration.Exceptions
 	[Serializable]
 	public class CannotReadConfigFileException : ConfigurationException
 	{
-		public CannotReadConfigFileException(string message, Exception inner) : base("Impossibile leggere la configurazione", inner) { }
+		public CannotReadConfigFileException(string message, Exception inner) : base(message, inner) { }
 	}
 }
