@@ -21,6 +21,7 @@ namespace DatabaseLib
         string connectionString;
         long queriesExecuted;
         string m_toString;
+        Exception m_connectError;
         public long QueriesExecuted { get { return queriesExecuted; } }
         public OdbcConnection Connection
         {
@@ -91,7 +92,7 @@ namespace DatabaseLib
         public string GetDBVersion()
         {
             if (!CheckConnection(dbConnection))
-                throw new DBConnectionException(this, "Connessione al DB non effettuata. Impossibile eseguire l'operazione.");
+                throw new DBConnectionException(this, "Connessione al DB non effettuata. Impossibile eseguire l'operazione.", m_connectError);
             return dbConnection.ServerVersion;
         }
 
@@ -102,11 +103,19 @@ namespace DatabaseLib
             // index give 1700.
             SmartDataReader sdr = GetSmartReader("show table status");
             long size = 0;
-            while (sdr.Read())
+            try
             {
-                // The driver returns these BIGINT UNSIGNED columns as Decimal.
-                if (!sdr.IsDbNull("data_length")) size += (long)sdr.ReadULongFromDecimal("data_length");
-                if (!sdr.IsDbNull("index_length")) size += (long)sdr.ReadULongFromDecimal("index_length");
+                while (sdr.Read())
+                {
+                    // The driver returns these BIGINT UNSIGNED columns as Decimal.
+                    if (!sdr.IsDbNull("data_length")) size += (long)sdr.ReadULongFromDecimal("data_length");
+                    if (!sdr.IsDbNull("index_length")) size += (long)sdr.ReadULongFromDecimal("index_length");
+                }
+            }
+            finally
+            {
+                // The connection is free for the next command only once the reader is closed.
+                sdr.Reader.Close();
             }
             return size;
         }
@@ -115,7 +124,7 @@ namespace DatabaseLib
         public DataTable GetDataTable(string SQL, DataTable Table)
         {
             if (!CheckConnection(dbConnection))
-                throw new DBConnectionException(this, "Connessione al DB non effettuata. Impossibile eseguire l'operazione.");
+                throw new DBConnectionException(this, "Connessione al DB non effettuata. Impossibile eseguire l'operazione.", m_connectError);
             OdbcCommand cmd;
             OdbcDataAdapter adapter;
             try
@@ -135,7 +144,7 @@ namespace DatabaseLib
         public OdbcDataReader GetReader(string SQL)
         {
             if (!CheckConnection(dbConnection))
-                throw new DBConnectionException(this, "Connessione al DB non effettuata. Impossibile eseguire l'operazione.");
+                throw new DBConnectionException(this, "Connessione al DB non effettuata. Impossibile eseguire l'operazione.", m_connectError);
             OdbcCommand cmd;
             OdbcDataReader reader;
             try
@@ -184,15 +193,14 @@ namespace DatabaseLib
         {
             OdbcCommand cmd;
             if (!CheckConnection(dbConnection))
-                throw new DBConnectionException(this, "Connessione al DB non effettuata. Impossibile eseguire l'operazione.");
+                throw new DBConnectionException(this, "Connessione al DB non effettuata. Impossibile eseguire l'operazione.", m_connectError);
             cmd = new OdbcCommand(SQL, dbConnection);
             // The constructor never returns null, so this branch cannot run.
             if (cmd == null)
             {
                 throw new DBException(this, "Impossibile eseguire lo script SQL");
             }
-            // Counts the command when it is built, not when it runs, so GetScalar counts a single
-            // query twice.
+            // Counts the command when it is built, not when it runs.
             queriesExecuted++;
             return cmd;
         }
@@ -205,7 +213,6 @@ namespace DatabaseLib
             {
                 try
                 {
-                    queriesExecuted++;
                     return GetCommand(sql).ExecuteScalar();
                 }
                 catch (Exception e)
@@ -244,7 +251,7 @@ namespace DatabaseLib
             OdbcCommand cmd;
             int result;
             if (!CheckConnection(dbConnection))
-                throw new DBConnectionException(this, "Connessione al DB non effettuata. Impossibile eseguire l'operazione.");
+                throw new DBConnectionException(this, "Connessione al DB non effettuata. Impossibile eseguire l'operazione.", m_connectError);
 
             lock (this)
             {
@@ -266,6 +273,7 @@ namespace DatabaseLib
                     {
                         try
                         {
+                            cmd.Dispose();
                             cmd = new OdbcCommand(sql, dbConnection);
                             result = cmd.ExecuteNonQuery();
                         }
@@ -275,6 +283,10 @@ namespace DatabaseLib
                         }
                     }
                     else throw ex;
+                }
+                finally
+                {
+                    cmd.Dispose();
                 }
                 // Incremented only on success, after the lock-protected call.
                 queriesExecuted++;
@@ -288,15 +300,13 @@ namespace DatabaseLib
             // Zero affected rows counts as failure; the statement has already run and is not
             // undone.
             if (count == 0) throw new DBNoRowAffectedException(this, "Nessuna modifica effettuata nel database. SQL: " + sql, null);
-            // The count goes up a second time here, on top of the increment in ExecuteSQL.
-            queriesExecuted++;
             return count;
         }
 
         public long ExecuteSQLTransaction(List<string> SQLs)
         {
             if (!CheckConnection(dbConnection))
-                throw new DBConnectionException(this, "Connessione al DB non effettuata. Impossibile eseguire l'operazione.");
+                throw new DBConnectionException(this, "Connessione al DB non effettuata. Impossibile eseguire l'operazione.", m_connectError);
 
             long rowsAffected = 0;
             lock (this)
@@ -330,12 +340,12 @@ namespace DatabaseLib
                     {
                         trans.Rollback();
                         // i still indexes the failing statement, so the message names it. If
-                        // Commit fails, i equals Count, and this index throws
-                        // ArgumentOutOfRangeException, which the last catch rethrows.
-                        Exception e2 = GetException(e, "Errore durante una transazione. Il database è stato ripristinato. SQL: " + SQLs[i]);
+                        // Commit fails, i equals Count, and the message names the COMMIT.
+                        Exception e2 = GetException(e, "Errore durante una transazione. Il database è stato ripristinato. SQL: " + (i < SQLs.Count ? SQLs[i] : "COMMIT"));
                         throw e2;
                     }
-                    catch (SqlException sqlE)
+                    // Whatever the rollback throws; the translated error above is a DBException.
+                    catch (Exception sqlE) when (!(sqlE is DBException))
                     {
                         throw new DBRollbackException(this,"Errore durante l'esecuzione della transazione. Impossibile ripristinare il punto d'inizio.", sqlE, e);
                     }
@@ -343,6 +353,11 @@ namespace DatabaseLib
                     {
                         throw e2;
                     }
+                }
+                finally
+                {
+                    cmd.Dispose();
+                    trans.Dispose();
                 }
             }
             // Reached only after Commit, so a rolled-back batch adds nothing to QueriesExecuted.
@@ -407,7 +422,7 @@ namespace DatabaseLib
 
         /// <summary>
         /// The parameter is unused; the check always looks at the current dbConnection field. Any
-        /// exception from Connect turns into false.
+        /// exception from Connect turns into false and is kept for the caller's exception.
         /// </summary>
         private bool CheckConnection(OdbcConnection Connection)
         {
@@ -421,8 +436,10 @@ namespace DatabaseLib
                 }
                 return true;
             }
-            catch
+            catch (Exception e)
             {
+                // Kept, so that the callers' exception carries the cause.
+                m_connectError = e;
                 return false;
             }
         }

@@ -53,12 +53,13 @@ namespace DatabaseLib
             excep = e;
           }
         }
+
+        // With no connection at all there is no error to rethrow.
+        if (m_dbConnections.Count == 0)
+          throw excep ?? new NotConnectedException(this);
+
+        m_dbConnectionsEnumerator = m_dbConnections.GetEnumerator(); 
       }
-
-      if (m_dbConnections.Count == 0)
-        throw excep;
-
-      m_dbConnectionsEnumerator = m_dbConnections.GetEnumerator(); 
     }
 
     public OdbcConnection Connection
@@ -153,14 +154,21 @@ namespace DatabaseLib
 
     private IDBBoundary NextDbBoundary()
     {
-      if (!m_dbConnectionsEnumerator.MoveNext())
+      // The enumerator is shared by every caller; with no connection left it would never move.
+      lock (this)
       {
-        m_dbConnectionsEnumerator.Reset();
+        if (m_dbConnections.Count == 0)
+          throw new NotConnectedException(this);
 
-        return NextDbBoundary();
+        if (!m_dbConnectionsEnumerator.MoveNext())
+        {
+          m_dbConnectionsEnumerator.Reset();
+
+          return NextDbBoundary();
+        }
+        else
+          return m_dbConnectionsEnumerator.Current;
       }
-      else
-        return m_dbConnectionsEnumerator.Current;
     }
 
     public DataTable GetTable(string sql)

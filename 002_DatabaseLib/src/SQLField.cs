@@ -32,7 +32,7 @@ namespace DatabaseLib
       }
       catch (ArgumentNullException)
       {
-        return m_fieldName;
+        return m_fieldName + "=NULL";
       }
       catch (Exception e)
       {

@@ -54,6 +54,11 @@ namespace Tests.DatabaseLib
 
             Assert.Equal(2L, m_db.ExecuteSQLTransaction(new List<string> {
                 "INSERT INTO t_padre VALUES (1, 'a')", " ", "INSERT INTO t_figlio VALUES (1, 1)" }));
+
+            // the statement drops the connection, so the rollback fails too
+            DBRollbackException rollback = Assert.Throws<DBRollbackException>(() => m_db.ExecuteSQLTransaction(new List<string> {
+                "INSERT INTO t_padre VALUES (2, 'b')", "KILL CONNECTION_ID()" }));
+            Assert.NotNull(rollback.TransactionOriginalException);
         }
 
         [Fact]
@@ -84,6 +89,11 @@ namespace Tests.DatabaseLib
                     ids.Add(rr.GetScalar("SELECT CONNECTION_ID()"));
                 Assert.Equal(2, ids.Count);
                 Assert.Equal(1, rr.ExecuteSQL("INSERT INTO t_padre VALUES (5, 'rr')"));
+            }
+            using (RoundRobinDBBoundary empty = new RoundRobinDBBoundary(ConnectionString, 0))
+            {
+                Assert.ThrowsAny<DBException>(() => empty.Connect());
+                Assert.ThrowsAny<DBException>(() => empty.GetScalar("SELECT 1"));
             }
         }
 
