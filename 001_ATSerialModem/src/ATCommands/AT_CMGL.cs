@@ -31,10 +31,9 @@ namespace ATSerialModem.ATCommands
         private const string CMGL_COMMAND = "AT+CMGL={0}";
 
         /// <summary>
-        /// Static, so every instance shares the format set by the last request built; GetCommand
-        /// reads this value.
+        /// The format of this request; GetCommand reads this value.
         /// </summary>
-        private static MESSAGE_FORMAT m_format;
+        private MESSAGE_FORMAT m_format;
         private MESSAGE_STATUS m_status;
 
         private List<ModemResponse> m_responses;
@@ -82,8 +81,8 @@ namespace ATSerialModem.ATCommands
             switch (m_format)
             {
                 case MESSAGE_FORMAT.PDU_MODE : return String.Format(CMGL_COMMAND, (int)m_status);
-                // Text mode sends the enum name, e.g. REC_UNREAD, where PDU mode sends its number.
-                case MESSAGE_FORMAT.TEXT_MODE : return String.Format(CMGL_COMMAND, m_status.ToString());
+                // Text mode sends the quoted status name, e.g. "REC UNREAD", where PDU mode sends its number.
+                case MESSAGE_FORMAT.TEXT_MODE : return String.Format(CMGL_COMMAND, "\"" + m_status.ToString().Replace('_', ' ') + "\"");
                 default :   return null;
             }
         }
