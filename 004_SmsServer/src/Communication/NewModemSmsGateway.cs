@@ -505,9 +505,13 @@ namespace SmsServer.Communication
                         // back to the caller.
                         m_tmrCheckModem.Dispose();
                         m_asrUnsolicitedCommands.Dispose();
-                        m_modem.ATCommandReceived -= m_modem_ATCommandReceived;
-                        m_modem.Dispose();
-                        m_modem = null;
+                        // SendATCommand may have stopped the gateway already, modem included.
+                        if (m_modem != null)
+                        {
+                            m_modem.ATCommandReceived -= m_modem_ATCommandReceived;
+                            m_modem.Dispose();
+                            m_modem = null;
+                        }
                         RaiseStatusChanged(StatusValues.Stopped);
                         RaiseLinkStatusChanged(ModemLinkStatusValues.Disconnected);
                         RaiseModemStatusChanged(ModemStatusValues.KO);
