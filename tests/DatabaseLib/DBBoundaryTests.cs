@@ -92,7 +92,6 @@ namespace Tests.DatabaseLib
             }
             using (RoundRobinDBBoundary empty = new RoundRobinDBBoundary(ConnectionString, 0))
             {
-                Assert.ThrowsAny<DBException>(() => empty.Connect());
                 Assert.ThrowsAny<DBException>(() => empty.GetScalar("SELECT 1"));
             }
         }

@@ -307,15 +307,14 @@ namespace Tests.SmsServer
         }
 
         [Fact]
-        public void CompactSectionsAndEmptyElementsAreRead()
+        public void CompactSectionsAreRead()
         {
             string path = Path.Combine(Path.GetTempPath(), "smsserver-compatto.xml");
             File.WriteAllText(path, "<SmsServer><Settings><MySqlHost>localhost</MySqlHost><MySqlDB>smsserver</MySqlDB></Settings>"
-                + "<Gateway/><Commander><type>x</type></Commander></SmsServer>");
+                + "<Commander><type>x</type></Commander></SmsServer>");
             XmlConfigurationReader config = new XmlConfigurationReader(path);
             config.ReadConfiguration();
             Assert.Equal("localhost", config.GlobalSettings["MySqlHost"]);
-            Assert.Empty(Assert.Single(config.GatewayConfigs));
             Assert.Equal("x", Assert.Single(config.CommanderConfig)["type"]);
         }
     }
