@@ -97,11 +97,6 @@ namespace SmsServer.Commander.Web
 		{
 			SendHttpResponse(response, code, "", m_logger);
 		}
-		// Invia un http non avendo un logger a cui loggare
-		private static void SendHttpResponse(HttpListenerResponse response, HttpStatusCode code, string description)
-		{
-			SendHttpResponse(response, code, description, null);
-		}
 		// Invia un http loggando gli eventuali errori
 		private static void SendHttpResponse(HttpListenerResponse response, HttpStatusCode code, string description, LoggingLib.ILogger logger)
 		{
