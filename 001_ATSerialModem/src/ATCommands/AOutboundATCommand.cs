@@ -21,7 +21,7 @@ namespace ATSerialModem.ATCommands
         /// </summary>
         public virtual RESPONSE_TYPE IsPossibleResponse(IInboundATCommand atCommand)
         {
-            if (atCommand is AT_OK || atCommand is AT_ERROR) return RESPONSE_TYPE.COMPLETED;
+            if (atCommand is AT_OK || atCommand is AT_ERROR) return RESPONSE_TYPE.OK;
             return RESPONSE_TYPE.ERROR;
         }
 

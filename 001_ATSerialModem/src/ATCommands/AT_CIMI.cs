@@ -28,7 +28,7 @@ namespace ATSerialModem.ATCommands
             if (atCommand is AT_TEXT)
             {
                 m_IMSI = ((AT_TEXT)atCommand).Text;
-                return RESPONSE_TYPE.UNSOLICITED;
+                return RESPONSE_TYPE.IGNORE;
             }
             return base.IsPossibleResponse(atCommand);
         }

@@ -24,8 +24,6 @@ namespace ATSerialModem.ATCommands
         {
             DISABLE = 0,
             ENABLE = 1,
-            disables_presentation = DISABLE,
-            enables_presentation = ENABLE,
         }
 
         private const string CLIP_COMMAND = "AT+CLIP={0}";

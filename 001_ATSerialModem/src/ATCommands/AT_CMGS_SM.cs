@@ -44,7 +44,7 @@ namespace ATSerialModem.ATCommands
             if (atCommand is AT_CMGS_SM)
             {
                 m_MessageReference = ((AT_CMGS_SM)atCommand).MessageReference;
-                return RESPONSE_TYPE.UNSOLICITED;
+                return RESPONSE_TYPE.IGNORE;
             }
             return base.IsPossibleResponse(atCommand);
         }

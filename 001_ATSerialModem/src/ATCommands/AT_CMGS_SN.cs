@@ -22,7 +22,7 @@ namespace ATSerialModem.ATCommands
 
         public override RESPONSE_TYPE IsPossibleResponse(IInboundATCommand atCommand)
         {
-            if (atCommand is AT_PROMPT) return RESPONSE_TYPE.COMPLETED;
+            if (atCommand is AT_PROMPT) return RESPONSE_TYPE.OK;
             return base.IsPossibleResponse(atCommand);
         }
     }// class AT_CMGS_SN

@@ -26,7 +26,7 @@ namespace ATSerialModem.ATCommands
         {
             // The value line is kept; the OK that follows completes the command.
             if (atCommand is AT_TEXT && ulong.TryParse(((AT_TEXT)atCommand).Text, out m_IMEI))
-                return RESPONSE_TYPE.UNSOLICITED;
+                return RESPONSE_TYPE.IGNORE;
             return base.IsPossibleResponse(atCommand);
         }
     }// class AT_GSN

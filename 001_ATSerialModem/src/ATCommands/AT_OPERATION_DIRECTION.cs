@@ -7,7 +7,6 @@ namespace ATSerialModem.ATCommands
     {
         READ,
         SET,
-        NONE,
-        READ_PLMN = READ
+        NONE
     }
 }

@@ -7,9 +7,6 @@ namespace ATSerialModem.ATCommands
     {
         OK,
         ERROR,
-        IGNORE,
-        // The names NewModemSmsGateway uses.
-        COMPLETED = OK,
-        UNSOLICITED = IGNORE
+        IGNORE
     }
 }

@@ -748,7 +748,7 @@ namespace SmsServer.Communication
             this.SetReceiveSmsMode(this.m_ReceiveSmsMode);
             this.SetCallToSmsConvert(this.m_CallToSms);
 
-            SafeSendATCommand(new ATSerialModem.ATCommands.AT_COPS(ATSerialModem.ATCommands.AT_OPERATION_DIRECTION.READ_PLMN));
+            SafeSendATCommand(new ATSerialModem.ATCommands.AT_COPS(ATSerialModem.ATCommands.AT_OPERATION_DIRECTION.READ));
 
             m_logger.LogEvents(new LoggingLib.LogDebugEvent(m_comSettings.PortName + " - Il modem è stato inizializzato", this.GetType()));
         }
@@ -780,10 +780,10 @@ namespace SmsServer.Communication
             }
             else
             {
-                // Only a reply that the pending command accepts as COMPLETED wakes SendATCommand.
-                // A reply it marks UNSOLICITED is dropped without logging, and anything else is
+                // Only a reply that the pending command accepts as OK wakes SendATCommand.
+                // A reply it marks IGNORE is dropped without logging, and anything else is
                 // logged as unexpected.
-                if (m_LastSentCommand != null && m_LastSentCommand.HasResponse() && m_LastSentCommand.IsPossibleResponse(atCommand) == ATSerialModem.ATCommands.RESPONSE_TYPE.COMPLETED)
+                if (m_LastSentCommand != null && m_LastSentCommand.HasResponse() && m_LastSentCommand.IsPossibleResponse(atCommand) == ATSerialModem.ATCommands.RESPONSE_TYPE.OK)
                 {
                     m_logger.LogEvents(
                         new LoggingLib.LogDebugEvent(m_comSettings.PortName + " - Ricevuto il comando di cui si attendeva la risposta " + atCommand.ToString())
@@ -791,7 +791,7 @@ namespace SmsServer.Communication
                     m_ReceivedResponse = atCommand;
                     m_areWaitingForResponse.Set();
                 }
-                else if (m_LastSentCommand != null && m_LastSentCommand.HasResponse() && m_LastSentCommand.IsPossibleResponse(atCommand) == ATSerialModem.ATCommands.RESPONSE_TYPE.UNSOLICITED)
+                else if (m_LastSentCommand != null && m_LastSentCommand.HasResponse() && m_LastSentCommand.IsPossibleResponse(atCommand) == ATSerialModem.ATCommands.RESPONSE_TYPE.IGNORE)
                 {
                     return;
                 }
@@ -814,8 +814,8 @@ namespace SmsServer.Communication
             if (m_modem != null && m_modem.IsConnected())
             {
                 if (SafeSendATCommand(new ATSerialModem.ATCommands.AT_CLIP(value ?
-                    ATSerialModem.ATCommands.AT_CLIP.CLIP_MODE.enables_presentation :
-                    ATSerialModem.ATCommands.AT_CLIP.CLIP_MODE.disables_presentation)))
+                    ATSerialModem.ATCommands.AT_CLIP.CLIP_MODE.ENABLE :
+                    ATSerialModem.ATCommands.AT_CLIP.CLIP_MODE.DISABLE)))
                 {
                     m_CallToSms = value;
                 }
