@@ -48,7 +48,7 @@ namespace SmsServer {
         /// Manual-reset event kept set only while the queue is non-empty and the round robin
         /// reports OK; every send loop blocks on it.
         /// </summary>
-        private ManualResetEvent m_smsToSentMutex = null;
+        private ManualResetEvent m_smsToSendEvent = null;
         private volatile bool m_smsLoopExit;
 
         
@@ -79,7 +79,7 @@ namespace SmsServer {
             m_multiCommander = new MultipleCommanderReceiver();
             m_smsToSendQueue = new Queue<KeyValuePair<ICommanderSender, EntitySms>>();
             m_smsLoopExit = false;
-            m_smsToSentMutex = new ManualResetEvent(false);
+            m_smsToSendEvent = new ManualResetEvent(false);
 
             foreach (var gatewayConfig in config.GatewayConfigs) {
                 AddGateway(gatewayConfig);
@@ -87,13 +87,13 @@ namespace SmsServer {
 
             foreach (var commanderConfig in config.CommanderConfig) {
                 ILogger logger = new SectionLogger(m_logger, "");
-                ICommander command = ConfigReader.GetCommander(commanderConfig, logger, m_db);
-                if (command is ICommanderReceiver) {
-                    m_multiCommander.Add((ICommanderReceiver)command);
+                ICommander commander = ConfigReader.GetCommander(commanderConfig, logger, m_db);
+                if (commander is ICommanderReceiver) {
+                    m_multiCommander.Add((ICommanderReceiver)commander);
                 }
-                if (command is ICommanderSender) {
-                    ((ICommanderSender)command).SendSms += new SendSmsDelegate(commander_SendSms);
-                    m_senderCommanders.Add((ICommanderSender)command);
+                if (commander is ICommanderSender) {
+                    ((ICommanderSender)commander).SendSms += new SendSmsDelegate(commander_SendSms);
+                    m_senderCommanders.Add((ICommanderSender)commander);
                 }
             }
         }
@@ -110,7 +110,7 @@ namespace SmsServer {
                 try {
                     // Several threads can wake on the same Set, so the queue may already be empty
                     // by the time this thread takes the lock.
-                    m_smsToSentMutex.WaitOne();
+                    m_smsToSendEvent.WaitOne();
 
                     // Thrown on purpose so the InvalidOperationException handler re-evaluates the
                     // event instead of sending on a modem that is not OK.
@@ -124,7 +124,7 @@ namespace SmsServer {
                         // The event is reset under the lock by whoever takes the last item, so
                         // enqueue and reset cannot interleave.
                         if (m_smsToSendQueue.Count == 0)
-                            m_smsToSentMutex.Reset();
+                            m_smsToSendEvent.Reset();
                     }
 
                     sms = tempKeyPair.Value.Value;
@@ -173,36 +173,36 @@ namespace SmsServer {
         private void CheckSendAvailable() {
             lock (m_smsToSendQueue) {
                 if (m_smsToSendQueue.Count > 0 && m_gwnRR.ModemStatus == ModemStatusValues.OK) {
-                    m_smsToSentMutex.Set();
+                    m_smsToSendEvent.Set();
                     return;
                 }
-                m_smsToSentMutex.Reset();
+                m_smsToSendEvent.Reset();
             }
         }
 
         private void AddGateway(Object config) {
-            ISmsGateway sms = ConfigReader.GetGateway(m_logger, (Hashtable)config);
-            sms.ModemLinkStatusChanged += gateway_ModemLinkStatusChanged;
-            sms.ModemStatusChanged += gateway_ModemStatusChanged;
-            sms.NetStatusChanged += gateway_NetStatusChanged;
+            ISmsGateway gateway = ConfigReader.GetGateway(m_logger, (Hashtable)config);
+            gateway.ModemLinkStatusChanged += gateway_ModemLinkStatusChanged;
+            gateway.ModemStatusChanged += gateway_ModemStatusChanged;
+            gateway.NetStatusChanged += gateway_NetStatusChanged;
 
             // Only gateways with sending enabled join the round robin; USSD replies are hooked
             // only on those.
-            if (sms is ISmsSender && ((ISmsSender)sms).SendEnabled) {
-                m_gwnRR.Add((ISmsSender)sms);
-                if (sms is NewModemSmsGateway)
-                    (sms as NewModemSmsGateway).USSDMEssageReceived += new Action<object, int, string, int>(gateway_USSDMEssageReceived);
+            if (gateway is ISmsSender && ((ISmsSender)gateway).SendEnabled) {
+                m_gwnRR.Add((ISmsSender)gateway);
+                if (gateway is NewModemSmsGateway)
+                    (gateway as NewModemSmsGateway).USSDMessageReceived += new Action<object, int, string, int>(gateway_USSDMessageReceived);
             }
-            if (sms is ISmsReceiver) {
+            if (gateway is ISmsReceiver) {
                 // A receiver is kept if it handles either SMS or calls.
-                if (((ISmsReceiver)sms).ReceiveEnabled || ((ISmsReceiver)sms).ReceiveCallEnabled) {
-                    m_receiverGateways.Add((ISmsReceiver)sms);
-                    ((ISmsReceiver)sms).SmsReceived += gateway_SmsReceived;
+                if (((ISmsReceiver)gateway).ReceiveEnabled || ((ISmsReceiver)gateway).ReceiveCallEnabled) {
+                    m_receiverGateways.Add((ISmsReceiver)gateway);
+                    ((ISmsReceiver)gateway).SmsReceived += gateway_SmsReceived;
                 }
             }
         }
 
-        void gateway_USSDMEssageReceived(object sender, int arg2, string message, int arg4) {
+        void gateway_USSDMessageReceived(object sender, int mode, string message, int encoding) {
             String port = ((NewModemSmsGateway)sender).Port.PortName;
             m_logger.LogEvents(new LogInformationEvent("Ricevuto messaggio USSD su " + port + ": " + message));
         }
@@ -339,17 +339,17 @@ namespace SmsServer {
 
         /* Per il riavvio/eliminazione di un gateway in caso di disconnessione */
         private void gateway_ModemStatusChanged(object sender, object status) {
-            ISmsGateway sms = (ISmsGateway)sender;
+            ISmsGateway gateway = (ISmsGateway)sender;
 
             // Restart only on a modem fault while the link is still connected; a dropped link
             // alone does not trigger it.
-            if ((ModemStatusValues)status == ModemStatusValues.KO && sms.ModemLinkStatus == ModemLinkStatusValues.Connected) {
+            if ((ModemStatusValues)status == ModemStatusValues.KO && gateway.ModemLinkStatus == ModemLinkStatusValues.Connected) {
                 //errore del modem, riavvio del gateway
                 m_logger.LogEvents(new LogNormalErrorEvent("Il gateway " + sender.ToString() + " è morto."));
-                // On success sms refers to the restarted clone; sender is still the old instance,
-                // which is disposed below either way.
-                if (RefreshGateway(ref sms))
-                    m_logger.LogEvents(new LogInformationEvent("Il gateway " + sms.ToString() + " è stato riavviato correttamente in seguito alla morte."));
+                // On success gateway refers to the restarted clone; sender is still the old
+                // instance, which is disposed below either way.
+                if (RefreshGateway(ref gateway))
+                    m_logger.LogEvents(new LogInformationEvent("Il gateway " + gateway.ToString() + " è stato riavviato correttamente in seguito alla morte."));
                 else
                     m_logger.LogEvents(new LogFatalErrorEvent("Il gateway " + sender.ToString() + " non è più funzionante ed è stato eliminato."));
                 ((ISmsGateway)sender).Dispose();
@@ -382,7 +382,7 @@ namespace SmsServer {
             bool gatewayReceiveRestarted = false;
             // Keeps the original reference because gateway may already be replaced by a clone when
             // the receiver list is checked.
-            ISmsGateway nuovoGateway = gateway;
+            ISmsGateway gatewayOriginale = gateway;
 
             if (gateway is ISmsSender && m_gwnRR.Contains((ISmsSender)gateway)) {
                 ISmsSender sender = (ISmsSender)gateway;
@@ -398,8 +398,8 @@ namespace SmsServer {
                 }
             }
 
-            if (nuovoGateway is ISmsReceiver && m_receiverGateways.Contains((ISmsReceiver)nuovoGateway)) {
-                ISmsReceiver receiver = (ISmsReceiver)nuovoGateway;
+            if (gatewayOriginale is ISmsReceiver && m_receiverGateways.Contains((ISmsReceiver)gatewayOriginale)) {
+                ISmsReceiver receiver = (ISmsReceiver)gatewayOriginale;
                 m_receiverGateways.Remove(receiver);
                 if (!gatewayInviiRestarted) {
                     gatewayReceiveRestarted = RestartGateway(ref gateway);

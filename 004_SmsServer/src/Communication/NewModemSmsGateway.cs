@@ -80,7 +80,7 @@ namespace SmsServer.Communication
         
         #region E V E N T S
 
-        public event Action<object, int, string, int> USSDMEssageReceived;
+        public event Action<object, int, string, int> USSDMessageReceived;
 
         #endregion
 
@@ -707,23 +707,23 @@ namespace SmsServer.Communication
                 m_logger.LogEvents(new LoggingLib.LogErrorEvent(m_comSettings.PortName + " - Non è stato possibile reperire informazioni di base del modem.", e));
             }
 
-            bool _return = SafeSendATCommand(new ATSerialModem.ATCommands.AT_CMEE(ATSerialModem.ATCommands.AT_CMEE.ResultCodesStatus.Enabled));
+            bool success = SafeSendATCommand(new ATSerialModem.ATCommands.AT_CMEE(ATSerialModem.ATCommands.AT_CMEE.ResultCodesStatus.Enabled));
 
-            if (!_return)
+            if (!success)
             {
                 m_logger.LogEvents(new LoggingLib.LogWarningEvent(m_comSettings.PortName + " - Non è stato possibile impostare i messaggi di errore estesi."));
             }
 
-            _return = SafeSendATCommand(new ATSerialModem.ATCommands.AT_CCLK(DateTime.Now));
-            if (!_return)
+            success = SafeSendATCommand(new ATSerialModem.ATCommands.AT_CCLK(DateTime.Now));
+            if (!success)
             {
                 m_logger.LogEvents(new LoggingLib.LogWarningEvent(m_comSettings.PortName + " - Non è stato possibile impostare l'orologio del modem."));
             }
 
             // If CREG cannot be used, no registration updates will ever arrive. The network is
             // then forced to Registered, because SendSms refuses to send unless it is.
-            _return = SafeSendATCommand(new ATSerialModem.ATCommands.AT_CREG());
-            if (!_return)
+            success = SafeSendATCommand(new ATSerialModem.ATCommands.AT_CREG());
+            if (!success)
             {
                 m_logger.LogEvents(new LoggingLib.LogWarningEvent(m_comSettings.PortName + " - Non è possibile ottenere informazioni sullo stato della rete, che verrà sempre considerato registered."));
                 RaiseNetworkStatusChanged(NetworkStatusValues.Registered);
@@ -733,8 +733,8 @@ namespace SmsServer.Communication
                 // This asks for registration changes to be reported unsolicited, which are handled
                 // in CREG_Received. If the modem rejects it, the status is forced to Registered as
                 // above.
-                _return = SafeSendATCommand(new ATSerialModem.ATCommands.AT_CREG(ATSerialModem.ATCommands.AT_CREG.NET_REG_UNSOLICITED.unsolicited_result_code_enabled));
-                if (!_return)
+                success = SafeSendATCommand(new ATSerialModem.ATCommands.AT_CREG(ATSerialModem.ATCommands.AT_CREG.NET_REG_UNSOLICITED.unsolicited_result_code_enabled));
+                if (!success)
                 {
                     m_logger.LogEvents(new LoggingLib.LogWarningEvent(m_comSettings.PortName + " - Non è possibile ottenere aggiornamenti periodici sullo stato della rete."));
                     RaiseNetworkStatusChanged(NetworkStatusValues.Registered);
@@ -996,8 +996,8 @@ namespace SmsServer.Communication
 
         private void RaiseUSSDMessage(ATSerialModem.ATCommands.AT_CUSD aT_CUSD)
         {
-            if (USSDMEssageReceived != null)
-                USSDMEssageReceived(this, aT_CUSD.Mode, aT_CUSD.Message, aT_CUSD.Encoding);
+            if (USSDMessageReceived != null)
+                USSDMessageReceived(this, aT_CUSD.Mode, aT_CUSD.Message, aT_CUSD.Encoding);
             m_logger.LogEvents(
                 new LoggingLib.LogDebugEvent(m_comSettings.PortName + " - Unstructured supplementary service data message ricevuto: " + aT_CUSD.Message + ".")
             );

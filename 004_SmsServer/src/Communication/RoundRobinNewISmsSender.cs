@@ -80,7 +80,7 @@ namespace SmsServer.Communication
             m_asrModemsStart.ErrorReceived += new Action<object, Exception>(m_asrModemsStart_ErrorReceived);
         }
 
-        private void m_asrModemsStart_ErrorReceived(object sender, Exception arg2)
+        private void m_asrModemsStart_ErrorReceived(object sender, Exception error)
         {
             // Both the completion handler and the error handler must decrement this counter. Start
             // waits for it to reach zero and would never return otherwise.
@@ -90,7 +90,7 @@ namespace SmsServer.Communication
             SwitchToBlacklist((ISmsSender)sender);
         }
 
-        private void m_asrModemsStart_ActionComplete(object obj)
+        private void m_asrModemsStart_ActionComplete(object modem)
         {
             if (Status == StatusValues.Starting)
                 Interlocked.Decrement(ref m_modems_to_start);

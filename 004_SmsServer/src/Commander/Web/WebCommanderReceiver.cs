@@ -76,11 +76,11 @@ namespace SmsServer.Commander.Web
                     for (int i = 1; i <= tentativi; i++)
                     {
 
-                        LogNormalErrorEvent ex = SmsReceivedUrlRequest(ref sms, completeUrl, i);
-                        if (ex == null)
+                        LogNormalErrorEvent errorEvent = SmsReceivedUrlRequest(ref sms, completeUrl, i);
+                        if (errorEvent == null)
                             i = tentativi + 1;
                         else
-                            m_logger.LogEvents(ex);
+                            m_logger.LogEvents(errorEvent);
                     }
             }
             else

@@ -172,11 +172,11 @@ namespace SmsServer.Commander.Web
 			m_sms_request_hash_mutex.WaitOne();
 			// Verifica che siamo noi i responsabili ad inviare la risposta e se possiamo farlo
 			// lo toglie d'ora in avanti da hashtable.
-			bool i = m_sms_request_hash.ContainsKey(sms.ObjectGuid);
-			if (i) m_sms_request_hash.Remove(sms.ObjectGuid);
+			bool found = m_sms_request_hash.ContainsKey(sms.ObjectGuid);
+			if (found) m_sms_request_hash.Remove(sms.ObjectGuid);
 			m_sms_request_hash_mutex.ReleaseMutex();
 			// Siamo stati noi a inviare la risposta?
-			if (i)
+			if (found)
 			{
 				SendHttpResponse(response, HttpStatusCode.InternalServerError, "errore invio sms: timeout di risposta dal gateway.", m_logger);
 				m_logger.LogEvents(new LogErrorEvent("Timeout di risposta dal gateway.", new TimeoutException("Timeout di risposta dal gateway."), DateTime.Now, LogEventType.Error));
