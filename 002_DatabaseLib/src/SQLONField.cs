@@ -10,7 +10,7 @@ namespace DatabaseLib
 
     public override System.String GetSQLString()
     {
-      return m_fieldName + "=" + (string)m_fieldValue;
+      return m_fieldName + "=" + m_fieldValue;
     }
   }
 }

@@ -153,7 +153,6 @@ namespace DatabaseLib
       sql.Append(" SET");
 
       GetSQLFields(ref sql, typeof(SQLConditionField), false, false, fields);
-      sql.Append("");
 
       if (AtLeastOneCondition(fields))
       {

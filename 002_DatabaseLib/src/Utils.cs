@@ -6,10 +6,8 @@ namespace DatabaseLib
   {
     public static String GetSQLDate(DateTime date)
     {
-      string results = date.Year + "-" + date.Month + "-" + date.Day + " " +
+      return date.Year + "-" + date.Month + "-" + date.Day + " " +
         date.Hour + ":" + date.Minute + ":" + date.Second;
-
-      return results;
     }
 
     public static String GetSQLCleanString(String str)

@@ -58,7 +58,7 @@ namespace LoggingLib
         
          public override string ToString()
          {
-             return string.Format("{00} - {1}{2}",
+             return string.Format("{0} - {1}{2}",
                         base.ToString(),
                         m_message,
                         m_exception == null ? "": string.Format("  --> {0}::{1}", m_exception.ToString(), m_exception.Message));

@@ -12,11 +12,7 @@ namespace LoggingLib.CSV
             m_logFileName = "";
             m_directory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) + "\\" + directory;
 
-            TimeSpan ts;
-
-            DateTime tempDateTime = DateTime.Now;
-            tempDateTime = tempDateTime.Date.AddDays(1);
-            ts = tempDateTime.Subtract(DateTime.Now);
+            TimeSpan ts = DateTime.Now.Date.AddDays(1).Subtract(DateTime.Now);
             NewFile();
             m_dayTimer = new Timer(new TimerCallback(DayTimer_Tick), null, (int)ts.TotalMilliseconds, (int)ts.TotalMilliseconds);
         }

@@ -130,7 +130,7 @@ namespace LoggingLib.Mysql
 
                 while (reader.Read())
                 {
-                    logs.Add((EntityLog)new SqlEntityLog(reader, false));
+                    logs.Add(new SqlEntityLog(reader, false));
                 }
                 
                 return logs;

@@ -660,9 +660,9 @@ namespace SmsServer.Communication
                     // After any failure the modem is probed again, which sets its status to OK or
                     // KO, so it does not stay Busy.
                     CheckModem();
-                    // A modem error with code 42 is rethrown as NetworkCongestionException
+                    // A congestion error from the modem is rethrown as NetworkCongestionException
                     // wrapping the original. All other errors are rethrown as they are.
-                    if (e is SmsServer.Communication.CommunicationExceptions.ATErrorReceivedException && ((ATSerialModem.ATCommands.AT_ERROR)((SmsServer.Communication.CommunicationExceptions.ATErrorReceivedException)e).ErrorReceived).ErrorCode == 42)
+                    if (e is SmsServer.Communication.CommunicationExceptions.ATErrorReceivedException && ((ATSerialModem.ATCommands.AT_ERROR)((SmsServer.Communication.CommunicationExceptions.ATErrorReceivedException)e).ErrorReceived).ErrorCode == (int)ATSerialModem.ATCommands.CmsErrorType.CmsCongestion)
                         throw new SmsServer.Communication.CommunicationExceptions.NetworkCongestionException(((ATSerialModem.ATCommands.AT_ERROR)((SmsServer.Communication.CommunicationExceptions.ATErrorReceivedException)e).ErrorReceived).ToString(), e);
                     else throw e;
                 }
@@ -695,7 +695,7 @@ namespace SmsServer.Communication
 
             try
             {
-                m_ModemID = ((ATSerialModem.ATCommands.AT_CIMI)SendATCommand(new ATSerialModem.ATCommands.AT_CIMI())).IMSI.ToString();
+                m_ModemID = ((ATSerialModem.ATCommands.AT_CIMI)SendATCommand(new ATSerialModem.ATCommands.AT_CIMI())).IMSI;
                 m_logger.LogEvents(new LoggingLib.LogInformationEvent(m_comSettings.PortName + " - IMSI: " + m_ModemID));
                 m_IMEI = ((ATSerialModem.ATCommands.AT_GSN)SendATCommand(new ATSerialModem.ATCommands.AT_GSN())).IMEI;
                 m_logger.LogEvents(new LoggingLib.LogInformationEvent(m_comSettings.PortName + " - IMEI: " + m_IMEI));

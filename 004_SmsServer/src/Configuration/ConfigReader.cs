@@ -128,8 +128,7 @@ namespace SmsServer.Configuration
                     // FormatException, so it surfaces as CommanderGenerationException.
                     impostazioniCommander.NumeroTentativiInvio = Byte.Parse((string)config["NumeroTentativiInvio"]);
                     impostazioniCommander.LeggiSubito = Boolean.Parse((string)config["LeggiSubito"]);
-                    MySqlCommander commander = new MySqlCommander(db, impostazioniCommander, logger);
-                    return commander;
+                    return new MySqlCommander(db, impostazioniCommander, logger);
                 }
                 if (("SmsServer.Commander.Web.WebCommanderReceiver" == (string)config["type"]))
                 {

@@ -118,8 +118,7 @@ namespace SmsServer.Configuration
             // The loop's first Read moves past the start tag.
             while (xml.Read() && xml.Name != nomeNodo)
             {
-                XmlNodeType Type = xml.NodeType;
-                switch (Type)
+                switch (xml.NodeType)
                 {
                     case XmlNodeType.Element:
                         // Hashtable.Add throws on a duplicate child name, which makes the whole

@@ -55,7 +55,7 @@ namespace SmsServer.Commander.MySql
          }
          catch ( Exception ex )
          {
-            m_logger.LogEvents( new LogFatalErrorEvent( "Errore durante il controllo di nuovi sms da inviare:" + ex.Message.ToString(), ex ) );
+            m_logger.LogEvents( new LogFatalErrorEvent( "Errore durante il controllo di nuovi sms da inviare:" + ex.Message, ex ) );
          }
 
          // Not after a Stop that came while this ran.

@@ -54,13 +54,13 @@ namespace SmsServer.Commander.Web
             catch (WebException wex)
             {
                 return new LogNormalErrorEvent("L'url " + completeUrl + 
-                    " non è raggiungibile. Tentativo: " + tentativi + ". sms.ID=" + sms.ID + ". Errore=" + wex.Message.ToString(), wex);
+                    " non è raggiungibile. Tentativo: " + tentativi + ". sms.ID=" + sms.ID + ". Errore=" + wex.Message, wex);
             }
             catch (Exception ex)
             {
                 return new LogNormalErrorEvent("Errore durante la ricezione.Url: " + completeUrl +
                          ". Tentativo: " + tentativi + ". sms.ID=" + sms.ID 
-                         + ". Errore=" + ex.Message.ToString(), ex);
+                         + ". Errore=" + ex.Message, ex);
             }
         }
 
@@ -94,7 +94,7 @@ namespace SmsServer.Commander.Web
         public byte Priority
         {
             // Fixed priority of 200, passed to the multiple commander receiver.
-            get { return (byte)200; }
+            get { return 200; }
         }
 
         public CommanderStatusValues Status
