@@ -23,6 +23,6 @@ CREATE DATABASE IF NOT EXISTS smsserver;
 CREATE USER IF NOT EXISTS 'smsserver'@'localhost' IDENTIFIED BY 'smsserver';
 GRANT ALL ON smsserver.* TO 'smsserver'@'localhost';
 SQL
-mysql smsserver < 004_SmsServer/schema.sql
+mysql smsserver < SmsServer/schema.sql
 gcc -shared -fPIC -o stubs/ioctlshim.so stubs/ioctlshim.c -ldl
 dotnet build SmsServer.slnx -v q -nologo

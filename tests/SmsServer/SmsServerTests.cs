@@ -33,10 +33,10 @@ namespace Tests.SmsServer
         public static string Config(int com)
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "004_SmsServer/SmsServer.config.xml")))
+            while (!File.Exists(Path.Combine(root, "SmsServer/SmsServer.config.xml")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
             string path = Path.Combine(Path.GetTempPath(), "smsserver-com" + com + ".xml");
-            File.WriteAllText(path, File.ReadAllText(Path.Combine(root, "004_SmsServer/SmsServer.config.xml"))
+            File.WriteAllText(path, File.ReadAllText(Path.Combine(root, "SmsServer/SmsServer.config.xml"))
                 .Replace(">COM3<", ">COM" + com + "<").Replace(":8090/", ":18090/").Replace(":8091/", ":18091/"));
             return path;
         }
